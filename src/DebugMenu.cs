@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class DebugMenu : ModeBase
+{
+	void Start()
+	{
+		DebugMenuCore.isDrawDebug = true;
+		DebugMenuCore.Instance.Setup();
+	}
+
+	void OnDestroy()
+	{
+		DebugMenuCore.isDrawDebug = false;
+	}
+	
+	void Update()
+	{
+
+	}
+}

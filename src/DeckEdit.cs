@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DeckEdit : ModeBase
+{
+	void Start()
+	{
+		Main.ChangeMode(Mode.SelectStage);
+	}
+}
