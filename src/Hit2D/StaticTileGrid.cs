@@ -648,7 +648,7 @@ namespace Hit2D
         {
             UnityEngine.GameObject parent = new UnityEngine.GameObject("DebugFieldTop");
 
-            Hit2D.MeshCreator field_mesh = new MeshCreator();
+            MeshCreator field_mesh = new MeshCreator();
             UnityEngine.Material field_mt = new UnityEngine.Material(UnityEngine.Shader.Find("Transparent/Diffuse"));
             field_mt.color = new UnityEngine.Color(1, 1, 1, 0.5f);
 
