@@ -17,6 +17,12 @@ public static class Const
 		INN_RECOVER_TEMP_START_HP,
 	}
 
+	// 移動方向(テンキーの並び). 0は全方向.
+	public const int MoveDir_Up = 8;
+	public const int MoveDir_Down = 2;
+	public const int MoveDir_Left = 4;
+	public const int MoveDir_Right = 6;
+
 	public const float cStatusScale = 1.0f;
 	public const float cMAX_WAIT_TIME = 60.0f;
 	public const float cFPS = 30f;

@@ -1,4 +1,3 @@
-using BRALALIX;
 using SimpleJSON;
 using System;
 using System.Collections.Generic;

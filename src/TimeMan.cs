@@ -16,6 +16,7 @@ public class TimeMan : MonoBehaviour
 
 	static GameObject sGameObject = null;
 	static bool sIsPause = false;
+	static System.TimeSpan sServerOffset = System.TimeSpan.Zero;
 
 	public static GameObject CreateInstance()
 	{
@@ -43,6 +44,15 @@ public class TimeMan : MonoBehaviour
 			return Time.deltaTime;
 		}
 	}
+
+	// サーバーの時刻に合わせる.
+	public static void SetServerTime(System.DateTime server_time)
+	{
+		sServerOffset = server_time - System.DateTime.Now;
+	}
+
+	// サーバーに合わせた今の時刻.
+	public static System.DateTime now { get { return System.DateTime.Now + sServerOffset; } }
 
 	public static float deltaGameTime { get { return GetDeltaTime(ELevel.GameTime); } }
 	public static float deltaFade { get { return GetDeltaTime(ELevel.Fade); } }

@@ -72,7 +72,8 @@ namespace UnityEngine
 		public static void Quit() { EngineRunner.isQuitRequested = true; }
 	}
 
-	// Kept in a file under Application.persistentDataPath, written at each change.
+	// Kept in a file under Application.persistentDataPath, written by Save and when the application
+	// quits, as the engine does.
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, string> sValues;
@@ -123,7 +124,6 @@ namespace UnityEngine
 		static void Set(string key, string value)
 		{
 			Values[key] = value;
-			Save();
 		}
 
 		public static void Save()
@@ -137,9 +137,6 @@ namespace UnityEngine
 			File.WriteAllLines(FilePath, lines);
 		}
 
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 
 		public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
 		public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }

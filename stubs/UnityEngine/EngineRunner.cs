@@ -240,6 +240,7 @@ namespace UnityEngine
 			{
 				if (!mb.mDestroyed) { SendMessage(mb, "OnApplicationQuit"); }
 			}
+			PlayerPrefs.Save();
 		}
 
 		// Destroys every object and starts the clock again, so that tests begin from an empty scene.

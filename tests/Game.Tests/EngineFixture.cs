@@ -1,22 +1,32 @@
 using System;
+using System.Collections;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 // The engine stand-in and the game keep static state: tests run one at a time, each from an empty
-// scene.
+// scene and an empty save folder.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public abstract class EngineTest : IDisposable
 {
+	protected readonly string mSaveDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
 	protected EngineTest()
 	{
 		EngineRunner.Reset();
 		Application.targetFrameRate = 30;
+		Application.persistentDataPath = mSaveDir;
+		TimeMan.SetServerTime(DateTime.Now);
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		EngineRunner.Reset();
+		if (Directory.Exists(mSaveDir))
+		{
+			Directory.Delete(mSaveDir, true);
+		}
 	}
 
 	protected static void Press(float x, float y)
@@ -28,5 +38,23 @@ public abstract class EngineTest : IDisposable
 	protected static void Release()
 	{
 		Input.SetMouseButton(0, false);
+	}
+
+	// The game's data as Setup loads it: param.csv, string.ini, then Params.
+	protected static void LoadData()
+	{
+		DataMan.Parse(((TextAsset)Resources.Load(Const.cPARAM_CSV)).text);
+		DataMan.ParseStrIni(((TextAsset)Resources.Load(Const.cSTRING_INI)).text);
+		IEnumerator load = Params.LoadResource();
+		while (load.MoveNext())
+		{
+		}
+	}
+
+	// Starts the application again on the same save folder: what was not saved is lost.
+	protected void Restart()
+	{
+		Application.persistentDataPath = mSaveDir;
+		LoadData();
 	}
 }
