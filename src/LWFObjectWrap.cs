@@ -1764,10 +1764,10 @@ public class LWFObjectWrap : LWFObject {
     }
 
     public GameObject DebugDraw_ButtonRect(string instanceName) {
-        return DebugDrawRect.Create(this, new string[] {instanceName});
+        return DebugDrawRect.Create(this, new string[] {instanceName}, 0f);
     }
     public GameObject DebugDraw_ButtonRect(string[] instanceNames) {
-        return DebugDrawRect.Create(this, instanceNames);
+        return DebugDrawRect.Create(this, instanceNames, 0f);
     }
 
 

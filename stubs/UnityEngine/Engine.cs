@@ -54,11 +54,21 @@ namespace UnityEngine
 		public static float dpi { get { return 326f; } }
 	}
 
+	public enum NetworkReachability
+	{
+		NotReachable,
+		ReachableViaCarrierDataNetwork,
+		ReachableViaLocalAreaNetwork,
+	}
+
 	public static class Application
 	{
 		static string sPersistentDataPath = Path.Combine(Path.GetTempPath(), "game-persistent");
 
 		public static int targetFrameRate { get; set; }
+		public static ThreadPriority backgroundLoadingPriority { get; set; }
+		public static string streamingAssetsPath { get { return Resources.rootPath; } }
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static bool isEditor { get { return false; } }
 
 		// The runner points this at the folder where saved data is kept.
@@ -197,6 +207,10 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return sButtons[button] && !sPrevButtons[button]; }
 		public static bool GetMouseButtonUp(int button) { return !sButtons[button] && sPrevButtons[button]; }
 		public static bool GetKey(string name) { return sKeys.Contains(name); }
+		// "Fire1" is the left mouse button.
+		public static bool GetButton(string name) { return GetMouseButton(0); }
+		public static bool GetButtonDown(string name) { return GetMouseButtonDown(0); }
+		public static bool GetButtonUp(string name) { return GetMouseButtonUp(0); }
 
 		internal static void BeginFrame() { }
 

@@ -1,0 +1,55 @@
+using System.Collections;
+using UnityEngine;
+using Xunit;
+
+public class TerrainAtlasTests : EngineTest
+{
+	[Fact]
+	public void AStageMapBuildsItsLayersAndBounds()
+	{
+		TerrainLayer.isDepthZ = true;
+		TerrainLoader terrain = new TerrainLoader();
+		Shader shader = ResourceManager.Load("Unlit-Transparent-Alpha") as Shader;
+		terrain.LoadFromResource("map/stage001.json", shader, shader);
+		Assert.Equal(7, terrain.GetWidth());
+		Assert.Equal(7, terrain.GetHeight());
+		AABB bounds = terrain.GetTerrainAABB();
+		Assert.Equal(new Vector3(7 * 64, 7 * 64, 0), bounds.size);
+		Assert.Equal(new Vector3(0, -6 * 64, 0), bounds.min);
+		GameObject top = terrain.GetTerrainLayer().GetTop();
+		Assert.Equal("Ground", top.transform.GetChild(0).name);
+		MeshFilter mesh = top.GetComponentsInChildren<MeshFilter>()[0];
+		Assert.Equal(49 * 4, mesh.mesh.vertices.Length);
+		Assert.Equal(0, terrain.GetContainsId("rock"));
+		Assert.True(terrain.ContainsAtlas("field"));
+
+		terrain.DestroyTerrain();
+		EngineRunner.Frame();
+		Assert.True(top == null);
+	}
+
+	[Fact]
+	public void AtlasUVsComeFromTheJsonAndTheTextureSize()
+	{
+		AtlasLoader atlas = new AtlasLoader();
+		atlas.LoadFromResource("laser/laser.json");
+		Assert.Equal(512, atlas.texture.width);
+		UVData frame = atlas.GetUV("laser_frame");
+		Assert.Equal(new Vector2(5 * 0.125f, 0f), frame.uv);
+		Assert.Equal(new Vector2(64f, 64f), frame.pixel);
+		Assert.Null(atlas.GetUV("no_such"));
+		UVData top = UVData.CreateClipAnchorTop(frame, 0.5f);
+		Assert.Equal(0.0625f, top.uv.y, 5);
+		Assert.Equal(32f, top.pixel.y);
+
+		// A single texture as an atlas: the pixel size is the texture's.
+		ResourceManager.CreateInstance();
+		AtlasLoader one = new AtlasLoader();
+		IEnumerator load = one.LoadFromResourceOneTexAsync("UI/no_icon");
+		while (load.MoveNext())
+		{
+		}
+		Assert.Equal(new Vector2(100f, 100f), one.uvdata[0].pixel);
+		Assert.Equal("UI/no_icon", one.uvdata[0].name);
+	}
+}
