@@ -246,7 +246,7 @@ public static class PrefsMan
 	public static string actionGoldGetData { get { return GetStr("actionGoldGetData"); } set { SetStr("actionGoldGetData", value); } }
 	public static string actionHeartBuyData { get { return GetStr("actionHeartBuyData"); } set { SetStr("actionHeartBuyData", value); } }
 
-	// ステージ中のログ. エリアIDで始まり、:値 を追加していく.
+	// ステージ中のログ. エリアIDで始まり、/値 を追加していく.
 	public static string stageItemData { get { return GetStr("stageItemData"); } set { SetStr("stageItemData", value); } }
 	public static string stageMoveData { get { return GetStr("stageMoveData"); } set { SetStr("stageMoveData", value); } }
 	public static string stageUnitData { get { return GetStr("stageUnitData"); } set { SetStr("stageUnitData", value); } }
@@ -255,12 +255,12 @@ public static class PrefsMan
 	public static string stageStaminaUnitData { get { return GetStr("stageStaminaUnitData"); } set { SetStr("stageStaminaUnitData", value); } }
 	public static string stageBuyItemData { get { return GetStr("stageBuyItemData"); } set { SetStr("stageBuyItemData", value); } }
 
-	public static void AddStageItemData(Item item) { stageItemData += ":" + (int)item; }
-	public static void AddStageBuyItemData(Item item) { stageBuyItemData += ":" + (int)item; }
-	public static void AddStageGetItemData(Item item) { stageGetItemData += ":" + (int)item; }
-	public static void AddStageMoveData() { stageMoveData += ":" + Const.cActionTypeMoveContinue; }
-	public static void AddStageUnitData() { stageUnitData += ":" + Const.cActionTypeUnityContinue; }
-	public static void AddStageStaminaUnitData() { stageStaminaUnitData += ":" + Const.cActionTypeStageStaminaUnit; }
+	public static void AddStageItemData(Item item) { stageItemData += "/" + (int)item; }
+	public static void AddStageBuyItemData(Item item) { stageBuyItemData += "/" + (int)item; }
+	public static void AddStageGetItemData(Item item) { stageGetItemData += "/" + (int)item; }
+	public static void AddStageMoveData() { stageMoveData += "/" + Const.cActionTypeMoveContinue; }
+	public static void AddStageUnitData() { stageUnitData += "/" + Const.cActionTypeUnityContinue; }
+	public static void AddStageStaminaUnitData() { stageStaminaUnitData += "/" + Const.cActionTypeStageStaminaUnit; }
 
 	// SNS (ServerDataと同じもの)
 	public static ServerData.Friend snsMe { get { return ServerData.Instance.SNSMe; } }

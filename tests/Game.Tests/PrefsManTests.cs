@@ -61,21 +61,21 @@ public class PrefsManTests : EngineTest
 		PrefsMan.stageItemData = "0";
 		PrefsMan.AddStageItemData(Item.Heal1);
 		PrefsMan.AddStageMoveData();
-		Assert.Equal("0:2", PrefsMan.stageItemData);
+		Assert.Equal("0/2", PrefsMan.stageItemData);
 		PrefsMan.stageData = "2:0";
 		PrefsMan.stageData = PrefsMan.stageItemData;
 		PrefsMan.stageData = "3:0:2";
-		Assert.Equal("2:0,0:2,3:0:2", PrefsMan.stageData);
+		Assert.Equal("2:0,0/2,3:0:2", PrefsMan.stageData);
 		PrefsMan.purchaseGold = 85;
 		PrefsMan.purchaseData = "85:100";
 
 		NameValueCollection form = ServerData.Instance.webAPI_save.argumentDelegate();
-		Assert.Equal("2:0,0:2,3:0:2", form["stage"]);
+		Assert.Equal("2:0,0/2,3:0:2", form["stage"]);
 		Assert.Equal("85:100", form["purchase"]);
 		Assert.Null(form["gold"]);
 		Assert.Equal("0", form["clear"]);
 		Assert.Equal(string.Empty, PrefsMan.stageData);
-		Assert.Equal("2:0,0:2,3:0:2", PrefsMan.actionStageData);
+		Assert.Equal("2:0,0/2,3:0:2", PrefsMan.actionStageData);
 		PrefsMan.stageData = "4:1";
 		Assert.Equal("4:1", PrefsMan.stageData);
 	}
