@@ -52,7 +52,7 @@ public class PurchaseManager : MonoBehaviour
 		ERROR,
 		PEND,
 	}
-	private BillingState billingState;
+	private BillingState billingState = BillingState.DONE;
 
 	// エラー内容保存用
 	private string billingErrorString;

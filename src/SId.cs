@@ -32,6 +32,7 @@ public enum SId
 	No,
 	NoFacebookLoginExplanation,
 	NoRemovableTerrain,
+	Purchase_Error_Message,
 	QuitMessage,
 	QuitTitle,
 	StartConnectMessage,

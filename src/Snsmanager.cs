@@ -1,4 +1,3 @@
-using BRALALIX;
 using Facebook;
 using SimpleJSON;
 using System;

@@ -53,9 +53,9 @@ public class UIHasBackList : HasFiber
         UpdateFiber();
         if (InputMan.IsAndroidBackButton())
         {
-            // Removes one destroyed entry per back press; Unity destroyed objects compare equal to
-            // null, so stale screens are skipped.
-            sBackList.Remove(null);
+            // Removes the destroyed entries; Unity destroyed objects compare equal to null, so
+            // stale screens are skipped.
+            sBackList.RemoveAll(x => x == null);
             if (sBackList.Count == 0)
             {
                 if (!IsExecSequence(cUpdateQuit))

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using TimeExtentions;
 
 /// <summary>
 /// Message popup. The LWF file and layer change per variant, and it can be used as the single

@@ -100,6 +100,7 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
 		static readonly List<KeyValuePair<Object, float>> sDestroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, MethodInfo> sMethods = new Dictionary<string, MethodInfo>();
+		static readonly List<Action> sPosted = new List<Action>();
 
 		// Exceptions thrown by the game's messages and coroutines; like the engine, the runner logs
 		// them and goes on.
@@ -118,6 +119,9 @@ namespace UnityEngine
 		}
 		internal static GameObject[] LiveObjects() { return sObjects.ToArray(); }
 		internal static void QueueDestroy(Object obj, float time) { sDestroyQueue.Add(new KeyValuePair<Object, float>(obj, time)); }
+
+		// For the plug-in stand-ins: runs the action in the next frame, after Update.
+		internal static void Post(Action action) { sPosted.Add(action); }
 
 		internal static void Report(Exception e)
 		{
@@ -182,6 +186,12 @@ namespace UnityEngine
 				{
 					SendMessage(mb, "Update");
 				}
+			}
+			Action[] posted = sPosted.ToArray();
+			sPosted.Clear();
+			foreach (Action action in posted)
+			{
+				try { action(); } catch (Exception e) { Report(e); }
 			}
 			StepCoroutines(false);
 			StepCoroutines(true);
@@ -253,6 +263,7 @@ namespace UnityEngine
 			sObjects.Clear();
 			sBehaviours.Clear();
 			sDestroyQueue.Clear();
+			sPosted.Clear();
 			exceptions.Clear();
 			isQuitRequested = false;
 			Time.Reset();

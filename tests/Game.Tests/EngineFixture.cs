@@ -51,6 +51,16 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	// The scene's cameras, found by name as Const.Init does.
+	protected static void CreateCameras()
+	{
+		foreach (string name in new[] { "Camera", "Main Camera", "GUICamera", "GUIUpperCamera", "GUITopCamera" })
+		{
+			new GameObject(name).AddComponent<Camera>();
+		}
+		Const.Init();
+	}
+
 	// Starts the application again on the same save folder: what was not saved is lost.
 	protected void Restart()
 	{

@@ -68,11 +68,7 @@ public class MemShuffleTests : EngineTest
 	[Fact]
 	public void ConstKeepsThePurchaseGoldInIt()
 	{
-		foreach (string name in new[] { "Camera", "Main Camera", "GUICamera", "GUIUpperCamera", "GUITopCamera" })
-		{
-			new GameObject(name).AddComponent<Camera>();
-		}
-		Const.Init();
+		CreateCameras();
 		Assert.Equal(new[] { 85, 3300, 6000, 13000, 28000 }, new[] { Const.GetPurchaseGold(0), Const.GetPurchaseGold(1), Const.GetPurchaseGold(2), Const.GetPurchaseGold(3), Const.GetPurchaseGold(4) });
 		Assert.Equal("1.0.0", Const.AppVersion);
 		Assert.Equal("puzzlerpg", Const.BundleName);

@@ -142,4 +142,32 @@ public class ServerTests : EngineTest
 		Wait();
 		Assert.Equal("SERVER_ERROR", ServerManager.Instance.HttpErrorString);
 	}
+
+	[Fact]
+	public void FacebookLoginConnectsAndFillsTheFriends()
+	{
+		Become("uuid-f", string.Empty);
+		SNSManager.Create();
+		Assert.True(EngineRunner.RunUntil(() => SNSManager.Instance.IsEnd, 10));
+		SNSManager.Instance.Login();
+		Assert.True(EngineRunner.RunUntil(() => SNSManager.Instance.IsEnd, 300));
+		Assert.True(FB.IsLoggedIn);
+		Assert.Equal("100001", PrefsMan.snsMe.facebook_id);
+		Assert.Equal(string.Empty, ServerManager.Instance.HttpErrorString);
+
+		SNSManager.Instance.GetMyData();
+		Assert.True(EngineRunner.RunUntil(() => SNSManager.Instance.IsEnd, 300));
+		Assert.Equal("Player", PrefsMan.snsMe.name);
+		Assert.StartsWith("file://", PrefsMan.snsMe.image_url);
+		SNSManager.Instance.GetFriendsData();
+		Assert.True(EngineRunner.RunUntil(() => SNSManager.Instance.IsEnd, 300));
+		Assert.Equal(0, SNSManager.Instance.ErrorCode);
+		Assert.Equal(new[] { "100002", "100003" }, PrefsMan.snsFriends.ConvertAll(f => f.facebook_id).ToArray());
+		Assert.Equal("Friend One", PrefsMan.snsFriends[0].name);
+		Assert.Equal(string.Empty, ServerManager.Instance.HttpErrorString);
+
+		SNSManager.Instance.Logout();
+		Assert.False(FB.IsLoggedIn);
+		Assert.Empty(PrefsMan.snsFriends);
+	}
 }

@@ -25,8 +25,14 @@ public class UiLayerTests : EngineTest
 	public void TheBackKeyWithNoScreenOpenAsksToQuit()
 	{
 		LoadData();
+		CreateCameras();
 		InputMan.CreateInstance();
 		UIHasBackList.Create();
+		// A window that has been closed no longer takes the back key.
+		UIWindowDialog.CreateWin("message");
+		EngineRunner.Frame();
+		Object.Destroy(UIWindowDialog.Instance.gameObject);
+		EngineRunner.Frame();
 		Input.SetKey("escape", true);
 		EngineRunner.Frame();
 		Input.SetKey("escape", false);
