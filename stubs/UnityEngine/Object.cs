@@ -402,6 +402,7 @@ namespace UnityEngine
 			get { return mParent; }
 			set
 			{
+				if (value == mParent) { return; }
 				Vector3 pos = position;
 				Quaternion rot = rotation;
 				Vector3 scale = lossyScale;

@@ -22,11 +22,14 @@ public abstract class EngineTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		// A message or coroutine of the game that threw is a failure, though the engine goes on.
+		System.Collections.Generic.List<Exception> thrown = new System.Collections.Generic.List<Exception>(EngineRunner.exceptions);
 		EngineRunner.Reset();
 		if (Directory.Exists(mSaveDir))
 		{
 			Directory.Delete(mSaveDir, true);
 		}
+		Assert.Empty(thrown);
 	}
 
 	protected static void Press(float x, float y)
