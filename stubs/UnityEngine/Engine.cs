@@ -212,8 +212,6 @@ namespace UnityEngine
 		public static bool GetButtonDown(string name) { return GetMouseButtonDown(0); }
 		public static bool GetButtonUp(string name) { return GetMouseButtonUp(0); }
 
-		internal static void BeginFrame() { }
-
 		internal static void EndFrame()
 		{
 			Array.Copy(sButtons, sPrevButtons, sButtons.Length);

@@ -170,7 +170,6 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.Advance();
-			Input.BeginFrame();
 			MonoBehaviour[] list = sBehaviours.ToArray();
 			foreach (MonoBehaviour mb in list)
 			{
