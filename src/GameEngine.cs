@@ -2052,7 +2052,7 @@ public class GameEngine
 				Vector3 start = GetGUIPos(actor.viewObject.transform.position);
 				Vector3 target = GetGUIPos(actor.viewObject.transform.position + dir * screen_length);
 				
-				MathUtil.RateChanger rate = new MathUtil.RateChanger(0, 2);
+				MathUtil.RateChanger rate = new MathUtil.RateChanger(0, 1, 2);
 				
 				Const.SetObjectLayer(actor.viewObject.gameObject, 10);
 				GameObject view_object = actor.viewObject.gameObject;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using GameEngine;
+using static GameEngine;
 
 public class GameMain : ModeBase
 { 
@@ -10,7 +10,7 @@ public class GameMain : ModeBase
 	string solvedString;
 	GameEngine.Field mField;
 	
-	SlideMove4Dump mSlideMover = new SlideMove4Dump();
+	SlideMove4 mSlideMover = new SlideMove4();
 
 	public static State sState = State.Exec;
 	public enum State {
@@ -498,7 +498,7 @@ public class GameMain : ModeBase
 				// Screen Y points up while field Y points down, so the sign is flipped.
 				mField.MovePlayer( (int)move_dir.x, -(int)move_dir.y );
 				
-				SlideMove4Dump.Move now_move_state = SlideMove4Dump.Move.None;
+				SlideMove4.Move now_move_state = SlideMove4.Move.None;
 				//同じゆびで滑ったのであれば、続けてsliderMoveを取る。(中央でわずかに迷いが生じてもいいように);
 				if( mSlideMover.IsDirFix() ) now_move_state = mSlideMover.state;
 				// Keeps following the same finger while its direction state holds, and drives the
@@ -823,7 +823,7 @@ public class GameMain : ModeBase
 		AdManager.Instance.HideBannerAd();
 		
 		// Lets the swipe be cancelled while an item UI is running.
-		mSlideMover.isMoveCancel = new SlideMove4Dump.IsMoveCancel(this.IsMoveCancel);
+		mSlideMover.isMoveCancel = new SlideMove4.IsMoveCancel(this.IsMoveCancel);
 
 		SetExec( ExecSetupStage() );
 	}

@@ -123,7 +123,7 @@ public class GameResource  {
 		JSONNode node = JSON.Parse(json.text);
 		// Only the first "uv" entry of the file is read.
 		JSONNode array = node["uv"][0]["uv"];
-		List<UVData> datas = UVData.CreateUVData(array);
+		UVData[] datas = UVData.CreateUVData(array);
 		// Groups UVs by base file name; several UVs sharing a png go into one list in file order.
 		foreach (UVData uv in datas) {
 			string png_name = StringUtil.GetBaseFileName(uv.pngName);

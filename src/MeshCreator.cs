@@ -97,6 +97,12 @@ public class MeshCreator
 		mUV.Add(uv + new Vector2(uv_size.x, 0f));
 	}
 
+	// アトラスの一枚分.
+	public void AddRectangleUV(UVData uv_data)
+	{
+		AddRectangleUV(uv_data.uv, uv_data.uvsize);
+	}
+
 	public void AddRectangleColor(Color32 color)
 	{
 		for (int i = 0; i < 4; i++)

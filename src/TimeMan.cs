@@ -57,6 +57,17 @@ public class TimeMan : MonoBehaviour
 	public static float deltaGameTime { get { return GetDeltaTime(ELevel.GameTime); } }
 	public static float deltaFade { get { return GetDeltaTime(ELevel.Fade); } }
 
+	// 端末の読み込み中表示.
+	public static void StartIndicator()
+	{
+		Handheld.StartActivityIndicator();
+	}
+
+	public static void StopIndicator()
+	{
+		Handheld.StopActivityIndicator();
+	}
+
 	// sec秒(そのレベルの時間)たつまで1フレームずつ進む.
 	public static IEnumerator Wait(float sec, ELevel level = ELevel.GameTime)
 	{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GameEngine;
+using static GameEngine;
 
 
 //一番外側のウィンドウ

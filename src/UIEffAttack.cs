@@ -24,7 +24,7 @@ public class UIEffAttack : HasFiber
     private void Set(Vector3 pos)
     {
         mWorldPos = pos;
-        mLwf = LWFObjectWrap.AddGUI("UI/eff_attack/eff_attack", String.Empty, "UI/Font/", 0.0f, 1.0f, flags: 0, overd: LwfInitCallback);
+        mLwf = LWFObjectWrap.AddGUI("UI/eff_attack/eff_attack", String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
         // The offset is applied after the position is stored, so mWorldPos keeps the unshifted
         // value.
         pos.x += -320;

@@ -24,7 +24,7 @@ public class UIEffDamage : HasFiber
     private void Set(Vector3 pos)
     {
         mWorldPos = pos;
-        mLwf = LWFObjectWrap.AddGUI("UI/eff_damage/eff_damage", String.Empty, "UI/Font/", 0.0f, 1.0f, flags: 0, overd: LwfInitCallback);
+        mLwf = LWFObjectWrap.AddGUI("UI/eff_damage/eff_damage", String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
         // The same offset as the hit effect, so both effects line up at the same spot.
         pos.x += -320;
         pos.y += 568;

@@ -80,7 +80,7 @@ public class UIEnding : HasFiber
 
     private void Set(string path_dir)
     {
-        mLwf = LWFObjectWrap.AddGUI(path_dir, String.Empty, "UI/Font/", 0.0f, 1.0f, flags: 0, overd: LwfInitCallback);
+        mLwf = LWFObjectWrap.AddGUI(path_dir, String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
         // Layer 9 is set both here and after loading, so the ending draws above the other UI from
         // the start.
         mLwf.SetLayerId(9);

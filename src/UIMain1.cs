@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameEngine;
+using static GameEngine;
 
 
 public class UIMain1 : HasFiber
@@ -45,7 +45,7 @@ public class UIMain1 : HasFiber
 
     private void SetupLwf(string path)
     {
-        mLwf = LWFObjectWrap.AddGUI(path, String.Empty, "UI/Font/", 0.0f, 1.0f, flags: 0, overd: LwfInitCallback);
+        mLwf = LWFObjectWrap.AddGUI(path, String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
     }
 
     void ButtonCallback(string instanceName, LWFObjectWrap.ButtonCallbackType type)

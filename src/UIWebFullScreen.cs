@@ -15,6 +15,12 @@ public class UIWebFullScreen : UIHasBack
 	//-----------------------------------------------
 	private static GameObject		sGameObject = null;
 	
+	private enum State{
+		Start,
+		Wait,
+		Exit,
+	}
+	
 	//=========================================================
 	private void SetupLwf(string path){
 		mLwf = LWFObjectWrap.AddGUI(path,

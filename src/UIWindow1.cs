@@ -11,6 +11,10 @@ public class UIWindow1 : HasFiber
 	//-----------------------------------------------
 	private static GameObject		sGameObject = null;
 	
+	private enum State{
+		Start,
+	}
+	
 	//=========================================================
 	private void SetupLwf(string path){
 		mLwf = LWFObjectWrap.AddGUI(path,

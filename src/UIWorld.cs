@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Advertisements;
-using TimeExtentions;
 
 /// <summary>
 /// World map overlay. All network actions share the cExecNet sequence id, so only one runs at a

@@ -82,6 +82,13 @@ namespace UnityEngine
 		public static void Quit() { EngineRunner.isQuitRequested = true; }
 	}
 
+	// The device's busy indicator: logged.
+	public static class Handheld
+	{
+		public static void StartActivityIndicator() { Debug.Log("Handheld: activity indicator on"); }
+		public static void StopActivityIndicator() { Debug.Log("Handheld: activity indicator off"); }
+	}
+
 	// Kept in a file under Application.persistentDataPath, written by Save and when the application
 	// quits, as the engine does.
 	public static class PlayerPrefs

@@ -165,8 +165,8 @@ namespace UnityEngine
 
 		static bool IsLive(MonoBehaviour mb) { return !mb.mDestroyed && mb.isActiveAndEnabled; }
 
-		// One frame: Start for new behaviours, Update, the coroutines, the end of the frame and the
-		// destructions that are due.
+		// One frame: Start for new behaviours, Update, OnGUI, the coroutines, the end of the frame and
+		// the destructions that are due.
 		public static void Frame()
 		{
 			Time.Advance();
@@ -184,6 +184,14 @@ namespace UnityEngine
 				if (mb.mStarted && IsLive(mb))
 				{
 					SendMessage(mb, "Update");
+				}
+			}
+			GUI.BeginPass();
+			foreach (MonoBehaviour mb in list)
+			{
+				if (mb.mStarted && IsLive(mb))
+				{
+					SendMessage(mb, "OnGUI");
 				}
 			}
 			Action[] posted = sPosted.ToArray();
@@ -267,6 +275,7 @@ namespace UnityEngine
 			isQuitRequested = false;
 			Time.Reset();
 			Input.Reset();
+			GUI.Reset();
 		}
 	}
 }
