@@ -348,18 +348,26 @@ public class LWFObject : MonoBehaviour
 		InputButton(buttonName, ButtonInput.Release);
 	}
 
-	// Presses a button of the live LWF object loaded from that path; false when there is none.
+	// Presses a button of the live LWF object loaded from that path; false when there is none. Where
+	// several share the path (a button per stage), the first whose button has handlers.
 	public static bool PressButton(string path, string buttonName)
 	{
+		LWFObject found = null;
 		foreach (LWFObject o in sLive)
 		{
 			if (o && o.mPath == path && o.gameObject.activeInHierarchy)
 			{
-				o.PressButton(buttonName);
-				return true;
+				LWF.Button button = o.lwf.rootMovie.FindButton(buttonName);
+				if (button != null && button.press != null)
+				{
+					found = o;
+					break;
+				}
+				found = found ?? o;
 			}
 		}
-		return false;
+		if (found != null) { found.PressButton(buttonName); }
+		return found != null;
 	}
 
 	// tick < 0 advances one frame; the pointer is not hit-tested, since there is no movie data.

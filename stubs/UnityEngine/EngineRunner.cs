@@ -117,7 +117,7 @@ namespace UnityEngine
 		{
 			if (c is MonoBehaviour) { sBehaviours.Remove((MonoBehaviour)c); }
 		}
-		internal static GameObject[] LiveObjects() { return sObjects.ToArray(); }
+		public static GameObject[] LiveObjects() { return sObjects.ToArray(); }
 		internal static void QueueDestroy(Object obj, float time) { sDestroyQueue.Add(new KeyValuePair<Object, float>(obj, time)); }
 
 		// For the plug-in stand-ins: runs the action in the next frame, after Update.
