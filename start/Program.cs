@@ -3,6 +3,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -114,10 +115,11 @@ public static class GameStart
 	static void DumpObject(StringBuilder sb, Transform t, int depth)
 	{
 		sb.Append(' ', depth * 2).Append(t.gameObject.name).AppendLine(t.gameObject.activeSelf ? "" : " (inactive)");
-		for (int i = 0; i < t.childCount; i++) { DumpObject(sb, t.GetChild(i), depth + 1); }
+		for (int i = 0; i < t.childCount && depth < 2; i++) { DumpObject(sb, t.GetChild(i), depth + 1); }
 	}
 
-	// The live objects, what the debug GUI showed, and the save's main values.
+	// The live objects and their children, what the debug GUI showed, the board in play and the
+	// save's main values.
 	public static string Dump()
 	{
 		StringBuilder sb = new StringBuilder("dump: mode " + Main.GetMode() + "\n");
@@ -126,8 +128,12 @@ public static class GameStart
 			if (go && go.transform.parent == null) { DumpObject(sb, go.transform, 1); }
 		}
 		foreach (string s in GUI.shown) { sb.AppendLine("  gui " + s); }
+		GameObject game = GameObject.Find("Game");
+		GameMain main = game ? game.GetComponent<GameMain>() : null;
+		object field = main ? typeof(GameMain).GetField("mField", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main) : null;
+		if (field != null) { sb.Append("  board ").AppendLine(((GameEngine.Field)field).DebugLog(false)); }
 		sb.Append("  stage ").Append(PrefsMan.nowStageId).Append(", openStageTop ").Append(PrefsMan.openStageTop)
-			.Append(", openAreaTop ").Append(PrefsMan.openAreaTop).Append(", stars");
+			.Append(", openAreaTop ").Append(PrefsMan.openAreaTop).Append(PrefsMan.isClear ? ", game clear" : "").Append(", stars");
 		foreach (Params.Stage stage in Params.stage) { sb.Append(' ').Append(stage.stageStar); }
 		sb.Append(" (all ").Append(Params.GetAllStarNum()).Append(")\n  hearts ").Append(PrefsMan.heartNum)
 			.Append(", gold ").Append(PrefsMan.gold).Append(", exp ").Append(PrefsMan.exp)

@@ -228,10 +228,24 @@ namespace LWF
 			public T Entity() { return mEntity; }
 		}
 
+		// A movie's bitmaps are cached as "<movie name>/<movie folder>/<bitmap>"; with no movie data,
+		// any bitmap of a live movie is there, with a blank material, once asked for.
+		public class TextureCache : Dictionary<string, CacheItem<TextureContext>>
+		{
+			public new bool ContainsKey(string name)
+			{
+				if (!base.ContainsKey(name) && LWFObject.IsLiveTexture(name))
+				{
+					this[name] = new CacheItem<TextureContext>(new TextureContext { material = new Material((Shader)null) });
+				}
+				return base.ContainsKey(name);
+			}
+		}
+
 		public class ResourceCache
 		{
 			static readonly ResourceCache sInstance = new ResourceCache();
-			public readonly Dictionary<string, CacheItem<TextureContext>> textureCache = new Dictionary<string, CacheItem<TextureContext>>();
+			public readonly TextureCache textureCache = new TextureCache();
 			public static ResourceCache SharedInstance() { return sInstance; }
 		}
 	}
@@ -302,6 +316,16 @@ public class LWFObject : MonoBehaviour
 		sLive.Add(this);
 		if (lwfLoadCallback != null) { lwfLoadCallback(this); }
 		return true;
+	}
+
+	internal static bool IsLiveTexture(string name)
+	{
+		foreach (LWFObject o in sLive)
+		{
+			string dir = System.IO.Path.GetDirectoryName(o.mPath).Replace('\\', '/');
+			if (o && name.StartsWith(System.IO.Path.GetFileName(o.mPath) + "/" + dir + "/")) { return true; }
+		}
+		return false;
 	}
 
 	LWF.Movie Movie(string instanceName) { return lwf.rootMovie.SearchMovieInstance(instanceName, true); }
