@@ -118,10 +118,12 @@ public class Params
 			return Math.Min(star, 3);
 		}
 
-		// 一番いい結果を残す.
+		// 一番いい結果を残す. この勝ちの星はサーバーへのクリアログ(GamesClear)に、経験値はマップに戻った時の加算(addExp)に渡す.
 		public void SetWinStar(int exp, int stamina_left)
 		{
-			stageStar = Math.Max(stageStar, GetStarNum(exp));
+			PrefsMan.stageStar = GetStarNum(exp);
+			PrefsMan.addExp += exp;
+			stageStar = Math.Max(stageStar, PrefsMan.stageStar);
 		}
 
 		// 敵を倒した時のドロップ. itemProb×コンボの確率で、種類は *DropProb の重みで選ぶ.

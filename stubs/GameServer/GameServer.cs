@@ -44,6 +44,16 @@ public class GameServer
 		mThread.Start();
 	}
 
+	// What the player of that uuid has saved, oldest first.
+	public List<Dictionary<string, string>> SavesOf(string uuid)
+	{
+		lock (mPlayers)
+		{
+			Player player;
+			return mPlayers.TryGetValue(uuid, out player) ? new List<Dictionary<string, string>>(player.saves) : new List<Dictionary<string, string>>();
+		}
+	}
+
 	public void Stop()
 	{
 		mListener.Close();

@@ -20,12 +20,6 @@ public abstract class GameTest : EngineTest
 		GameStart.CreateScene("127.0.0.1:" + port);
 	}
 
-	public override void Dispose()
-	{
-		mServer.Stop();
-		base.Dispose();
-	}
-
 	protected static void Until(Func<bool> condition, int frames = 900)
 	{
 		Assert.True(EngineRunner.RunUntil(condition, frames));
@@ -40,6 +34,17 @@ public abstract class GameTest : EngineTest
 	protected static void Press(string movie, string button)
 	{
 		Until(() => LWFObject.PressButton("UI/" + movie + "/" + movie, button + "_rect"), 300);
+	}
+
+	// Presses again until the screen has taken it (buttons wait for their window's opening).
+	protected static void PressUntil(string movie, string button, Func<bool> taken)
+	{
+		Until(() =>
+		{
+			LWFObject.PressButton("UI/" + movie + "/" + movie, button + "_rect");
+			EngineRunner.Run(5);
+			return taken();
+		});
 	}
 
 	protected static void Tap(float x, float y)
@@ -82,12 +87,42 @@ public abstract class GameTest : EngineTest
 		Until(() => !IsOpen("LoginBonusSlot"));
 	}
 
-	// From the map into the stage of that button, until the first move can be made.
-	protected static void PlayStage(string button_movie)
+	public override void Dispose()
 	{
-		Press(button_movie, "ins_btn_stage");
+		GameEngine.Field.isSimulation = false;
+		mServer.Stop();
+		base.Dispose();
+	}
+
+	// Into a stage as NextInstant and a retry go, up to the first move; past the tutorial.
+	protected static GameEngine.Field EnterStage(int stage_id)
+	{
+		PrefsMan.nowStageId = stage_id;
+		Main.ChangeMode(Mode.Game);
+		return WaitFirstMove();
+	}
+
+	// From the stage window on the map, as the player starts a stage.
+	protected static GameEngine.Field PlayFromMap()
+	{
 		Until(() => IsOpen("UIWindow8"));
 		Press("window_8", "ins_btn_play");
-		Until(() => field != null && !UITelop.IsExec() && !UIMain2.isMask || UITutorial.IsExec());
+		return WaitFirstMove();
+	}
+
+	static GameEngine.Field WaitFirstMove()
+	{
+		Until(() => UITutorial.IsExec() || IsReady());
+		if (UITutorial.IsExec())
+		{
+			PressUntil("tutorial_" + (PrefsMan.nowStageId + 1), "ins_btn_close", () => !UITutorial.IsExec());
+		}
+		Until(IsReady);
+		return field;
+	}
+
+	static bool IsReady()
+	{
+		return field != null && field.livePlayer.Count > 0 && !UIMain2.isMask;
 	}
 }

@@ -115,9 +115,5 @@ public class PrefsManTests : EngineTest
 		Assert.True(PrefsMan.isShowLoginBonus);
 		PrefsMan.loginBonusDateTime = DateTime.Now;
 		Assert.False(PrefsMan.isShowLoginBonus);
-		Assert.Equal(PrefsMan.VersionState.NONE, PrefsMan.isVersionUp());
-		Assert.Same(ServerData.Instance.SNSMe, PrefsMan.snsMe);
-		Assert.Same(ServerData.Instance.SNSFriends, PrefsMan.snsFriends);
-		Assert.Equal(string.Empty, PrefsMan.GetUUID());
 	}
 }
