@@ -7,12 +7,14 @@ public class ParamsTests : EngineTest
 	public void StagesGroupIntoAreasWithBarriersBetween()
 	{
 		LoadData();
-		Assert.True(Params.stage.Count >= 3);
-		Assert.Equal(Params.stage.Count, Params.areaList.Count);
+		Assert.Equal(3, Params.areaList.Count);
+		// The stage after stage 2 is played on from it and has no button of its own.
+		Assert.Same(Params.stage[3], Params.stage[1].nextStage);
+		Assert.Same(Params.stage[3], Params.areaList[1][1]);
 		for (int i = 0; i < Params.stage.Count; i++)
 		{
 			Params.Stage stage = Params.stage[i];
-			Assert.Same(stage, Params.areaList[stage.roundId - 1][0]);
+			Assert.Same(stage, Params.areaList[stage.roundId - 1][i == 3 ? 1 : 0]);
 			Assert.Equal(i, stage.stageListId);
 			Assert.True(Params.character.ContainsKey(stage.characterFixSet[0].id));
 			Assert.True(Params.enemy.ContainsKey(stage.enemyStartFixSet[0].id));
@@ -43,7 +45,7 @@ public class ParamsTests : EngineTest
 		Assert.Equal(5, Params.GetAllStarNum());
 
 		Assert.False(Params.IsNowClear());
-		Params.stage[Params.stage.Count - 1].SetWinStar(0, 0);
+		Params.areaList[Params.areaList.Count - 1][0].SetWinStar(0, 0);
 		Assert.True(PrefsMan.isClearEndStage);
 		Assert.True(Params.IsNowClear());
 		PrefsMan.isClear = true;

@@ -8,6 +8,7 @@ public class TerrainAtlasTests : EngineTest
 	public void AStageMapBuildsItsLayersAndBounds()
 	{
 		TerrainLayer.isDepthZ = true;
+		TerrainLoader.isCenter = false;
 		TerrainLoader terrain = new TerrainLoader();
 		Shader shader = ResourceManager.Load("Unlit-Transparent-Alpha") as Shader;
 		terrain.LoadFromResource("map/stage001.json", shader, shader);
