@@ -3212,6 +3212,7 @@ public class GameEngine
 				{
 					act.maxHp = act.maxHp + Params.GetAddHp();
 					act.hp = act.hp + Params.GetAddHp();
+					act.prevHp = act.hp;
 					act.SyncHP();
 				}
 			}
@@ -3609,9 +3610,12 @@ public class GameEngine
 			ResetDeadPos();
 			
 			act.hp = act.maxHp;
+			act.prevHp = act.hp;
 			act.isAction = false;
 			act.posX = ConvX(id);
 			act.posY = ConvY(id);
+			// A unit still rolling out after its loss has no view yet; it gets one on its cell.
+			act.CreateViewObject(playerTop.transform, terrainLoader);
 			act.viewObject.Rebirth(act.posX, act.posY, act.maxHp);
 			recordData = null;
 			// AddPlayer reads the position just set, so it places the actor at id and gives it a

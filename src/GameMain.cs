@@ -461,7 +461,8 @@ public class GameMain : ModeBase
 		UIMain1.Instance.isRetire = false;
 
 		
-		while( mField.IsEnd() == false )
+		// An item flow (the hint) resolves its own moves, so the end is only taken once it is over.
+		while( mField.IsEnd() == false || UIMain2.IsExecItem() )
 		{
 			//滑走更新・移動方向が確定していなければ待ち
 			mSlideMover.Update();
@@ -477,7 +478,7 @@ public class GameMain : ModeBase
 				}
 			}
 			
-			while( mSlideMover.IsDirFix() == false && mField.IsEnd()==false )
+			while( mSlideMover.IsDirFix() == false && (mField.IsEnd()==false || UIMain2.IsExecItem()) )
 			{
 				yield return null;
 				if( UIMain1.Instance.isRetire )

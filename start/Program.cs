@@ -15,8 +15,10 @@ public static class GameStart
 		foreach (string name in new[] { "Camera", "Main Camera", "GUICamera", "GUIUpperCamera", "GUITopCamera" })
 		{
 			GameObject cam = new GameObject(name);
-			cam.AddComponent<Camera>();
+			Camera camera = cam.AddComponent<Camera>();
 			if (name == "Main Camera") { cam.tag = "MainCamera"; }
+			// The GUI cameras are fitted onto the GUI plane z = 0, which they must see from there.
+			if (name.StartsWith("GUI")) { camera.nearClipPlane = -1000f; }
 		}
 		new GameObject("AdManager").AddComponent<AdManager>();
 		new GameObject("Main").AddComponent<Main>();

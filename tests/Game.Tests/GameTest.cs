@@ -55,14 +55,20 @@ public abstract class GameTest : EngineTest
 		EngineRunner.Frame();
 	}
 
-	// A swipe over the board: (1, 0) right, (0, 1) down.
-	protected static void Swipe(int dx, int dy)
+	// A tap on a cell of the board in play.
+	protected static void TapCell(int x, int y)
+	{
+		Tap(128f + 64f * x, 516f - 64f * y);
+	}
+
+	// A swipe over the board: (1, 0) right, (0, 1) down; a short one is let go before it counts.
+	protected static void Swipe(int dx, int dy, float length = 200f)
 	{
 		Press(320f, 568f);
 		EngineRunner.Frame();
 		for (int i = 1; i <= 10; i++)
 		{
-			Input.mousePosition = new Vector3(320f + dx * 20f * i, 568f - dy * 20f * i, 0f);
+			Input.mousePosition = new Vector3(320f + dx * length * i / 10, 568f - dy * length * i / 10, 0f);
 			EngineRunner.Frame();
 		}
 		Release();
