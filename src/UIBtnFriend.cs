@@ -432,6 +432,11 @@ public class UIBtnFriend : HasFiber
 				mLwf.SetVisibleMovie("ins_frame",true);
 				mLwf.SetVisibleMovie("ins_btn_life",true);
 			}
+			// Friend data that finished loading before this button was made fires no invoker.
+			if(!GameResource.IsExecLoadUserData())
+			{
+				InvokeLoadUserDataEnd();
+			}
 		}
 	}
 	void Update()

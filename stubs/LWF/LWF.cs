@@ -373,7 +373,9 @@ public class LWFObject : MonoBehaviour
 	}
 
 	// Presses a button of the live LWF object loaded from that path; false when there is none. Where
-	// several share the path (a button per stage), the first whose button has handlers.
+	// several share the path (a button per stage), the first whose button has handlers; a button
+	// "X_rect" of a hidden movie X cannot be pressed. One with no handlers yet takes the press
+	// once it has them.
 	public static bool PressButton(string path, string buttonName)
 	{
 		LWFObject found = null;
@@ -382,12 +384,15 @@ public class LWFObject : MonoBehaviour
 			if (o && o.mPath == path && o.gameObject.activeInHierarchy)
 			{
 				LWF.Button button = o.lwf.rootMovie.FindButton(buttonName);
-				if (button != null && button.press != null)
+				if (button == null || button.press == null)
+				{
+					found = found ?? o;
+				}
+				else if (!buttonName.EndsWith("_rect") || o.Movie(buttonName.Substring(0, buttonName.Length - 5)).visible)
 				{
 					found = o;
 					break;
 				}
-				found = found ?? o;
 			}
 		}
 		if (found != null) { found.PressButton(buttonName); }

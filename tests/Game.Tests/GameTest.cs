@@ -17,6 +17,7 @@ public abstract class GameTest : EngineTest
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
 		mServer.Start(port);
+		TimeMan.SetPause(false);
 		GameStart.CreateScene("127.0.0.1:" + port);
 	}
 
@@ -90,7 +91,7 @@ public abstract class GameTest : EngineTest
 		Until(() => { Tap(320f, 568f); return !UITitle.IsExec(); });
 		Until(() => IsOpen("UIBtnStop"));
 		Press("btn_stop", "ins_btn_stop");
-		Until(() => !IsOpen("LoginBonusSlot"));
+		Until(() => !IsOpen("LoginBonusSlot") && PrefsMan.loginBonusDateTime.Date == DateTime.Now.Date);
 	}
 
 	public override void Dispose()

@@ -160,8 +160,9 @@ public class PlayTests : GameTest
 	{
 		BootToMap();
 		PrefsMan.itemAddStaminaNum = 1;
-		// The hint's last move wins with the last of the stamina.
+		// The hint's last move wins with the last of the stamina; the hint shows from the third play.
 		Params.stage[0].stamina = 2;
+		Params.stage[0].stagePlayNum = 2;
 		GameEngine.Field f = EnterStage(0);
 		PressUntil("main_2", "ins_btn_item_3", UIWindow3.IsExec);
 		PressUntil("window_3_3", "ins_btn_item_use", () => !UIWindow3.IsExec());
