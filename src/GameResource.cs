@@ -241,6 +241,9 @@ public class GameResource  {
 	}
 	
 	public static void ClearUserData() {
+		// The friend lists index PrefsMan.snsFriends, which the logout has emptied.
+		clearStageFriendList = new List<List<int> >();
+		gameClearFriendList = new List<int>();
 		if (sInvokeClearData != null) {
 			sInvokeClearData();
 		}

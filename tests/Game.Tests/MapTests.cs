@@ -179,6 +179,9 @@ public class MapTests : GameTest
 
 		PressUntil("world_1", "ins_btn_facebook_connect_on", () => IsOpen("UIWindow131"));
 		PressUntil("window_13_1", "ins_btn_logout", () => !FB.IsLoggedIn);
+		PressUntil("window_1_1", "ins_btn_close", () => !IsOpen("UIWindowDialog"));
+		BackToMap();
+		EngineRunner.Run(120);
 	}
 
 	[Fact]
