@@ -5,6 +5,7 @@ public class DebugMenu : ModeBase
 	void Start()
 	{
 		DebugMenuCore.isDrawDebug = true;
+		DebugMenuCore.Instance = gameObject.AddComponent<DebugMenuCore>();
 		DebugMenuCore.Instance.Setup();
 	}
 

@@ -94,7 +94,8 @@ public class DebugMenuCore : ModeBase
 			UIWorld.SyncStarNum();
 		}
 		
-		PrefsMan.addExp = int.Parse(mStr[(int)DEId.exp]);
+		// Only what was added in the field is pending; the rest is already in exp.
+		PrefsMan.addExp = int.Parse(mStr[(int)DEId.exp]) - nowExp;
 		PrefsMan.gold = int.Parse(mStr[(int)DEId.gold]);
 		PrefsMan.itemAttack1Num = int.Parse(mStr[(int)DEId.itemAttack1Num]);
 		PrefsMan.itemHeal1Num = int.Parse(mStr[(int)DEId.itemHeal1Num]);
@@ -149,6 +150,29 @@ public class DebugMenuCore : ModeBase
 	}
 	
 	private int nowExp;
+
+	// 各値の入力欄と、保存(Save)、ソルバーの範囲を解く開始(Start)のボタン.
+	void OnGUI()
+	{
+		if(!isDrawDebug || mStr == null)
+		{
+			return;
+		}
+		int num = mStr.Length;
+		for(int i = 0; i < num; i++)
+		{
+			CreatePropertyTextField((DEId)i, new Rect(10, 10 + i * 30, 200, 30), new Rect(200, 0, 200, 30));
+		}
+		if(GUI.Button(new Rect(10, 10 + num * 30, 190, 40), "Save"))
+		{
+			Save();
+		}
+		if(GUI.Button(new Rect(210, 10 + num * 30, 190, 40), "Start"))
+		{
+			PrefsMan.nowStageId = (PrefsMan.solverModeStart < 0) ? 0 : PrefsMan.solverModeStart;
+			Main.ChangeMode(PrefsMan.isSolverMode ? Mode.Game : Mode.SelectStage);
+		}
+	}
 
 	IEnumerator Exec()
 	{

@@ -813,10 +813,8 @@ public class GameMain : ModeBase
 	
 	void Start()
 	{
-		if( PrefsMan.isSolverMode )
-		{
-			Field.isSimulation = true;
-		}
+		// A game out of the solver's range is played for real, also after a solver run.
+		Field.isSimulation = PrefsMan.isSolverMode;
 
 		UIResult.sButtonGoto = UIResult.ButtonGoto.None;
 

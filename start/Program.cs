@@ -151,6 +151,7 @@ static class Program
 	{
 		string script = null;
 		string server = null;
+		int[] solver = null;
 		Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "save");
 		for (int i = 0; i < args.Length; i++)
 		{
@@ -158,8 +159,16 @@ static class Program
 			{
 				case "--data": Application.persistentDataPath = args[++i]; break;
 				case "--server": server = args[++i]; break;
+				case "--solver": solver = new[] { int.Parse(args[++i]), int.Parse(args[++i]) }; break;
 				default: script = args[i]; break;
 			}
+		}
+		// What the scene's inspector would set: the stages the debug solver runs over.
+		if (solver != null)
+		{
+			PrefsMan.solverModeStart = solver[0];
+			PrefsMan.solverModeEnd = solver[1];
+			PrefsMan.nowStageId = solver[0];
 		}
 		using (TextReader input = script == null || script == "-" ? Console.In : new StreamReader(script))
 		{
