@@ -60,6 +60,7 @@ public class MapTests : GameTest
 	{
 		BootToMap();
 		PrefsMan.heartNum = 0;
+		PrefsMan.gold = 0;
 		PressUntil("window_8", "ins_btn_play", () => IsOpen("UIWindow71"));
 		// Short of gold: the shop, which is not paid.
 		PressUntil("window_7_1", "ins_btn_life_recovery", UIShop.IsExec);
