@@ -32,6 +32,16 @@ public abstract class EngineTest : IDisposable
 		Assert.Empty(thrown);
 	}
 
+	// A free port of 127.0.0.1, for the server stand-in.
+	protected static int FreePort()
+	{
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
 	protected static void Press(float x, float y)
 	{
 		Input.mousePosition = new Vector3(x, y, 0f);

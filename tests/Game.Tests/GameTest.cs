@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -12,10 +10,7 @@ public abstract class GameTest : EngineTest
 
 	protected GameTest()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = FreePort();
 		mServer.Start(port);
 		TimeMan.SetPause(false);
 		GameStart.CreateScene("127.0.0.1:" + port);
