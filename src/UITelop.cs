@@ -40,7 +40,10 @@ public class UITelop : HasFiber
 	
 	private void OnDestroy(){
 		LWFObjectWrap.Remove(mLwf);
-		sGameObject = null;
+		// 次の帯に置き換えられて消える時は、その帯を残す.
+		if(sGameObject == gameObject){
+			sGameObject = null;
+		}
 	}
 	
 	private void Update(){
