@@ -49,7 +49,7 @@ public class UIBtnBarrier : HasFiber {
 
 	/// <summary>
 	/// Removing the button first stops a second tap during the break. barrierOpen is set only after
-	/// the animation ends, and then the object is destroyed.
+	/// the animation ends and written to the save, and then the object is destroyed.
 	/// </summary>
 	private IEnumerator ExecBreak() {
 		yield return null;
@@ -62,6 +62,7 @@ public class UIBtnBarrier : HasFiber {
 			yield return null;
 		}
 		mBarrier.barrierOpen = true;
+		PrefsMan.SyncStageData();
 		UnityEngine.Object.Destroy(this.gameObject);
 	}
 

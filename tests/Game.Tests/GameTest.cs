@@ -7,13 +7,23 @@ using Xunit;
 public abstract class GameTest : EngineTest
 {
 	protected readonly GameServer mServer = new GameServer();
+	readonly int mPort = FreePort();
 
 	protected GameTest()
 	{
-		int port = FreePort();
-		mServer.Start(port);
+		mServer.Start(mPort);
 		TimeMan.SetPause(false);
-		GameStart.CreateScene("127.0.0.1:" + port);
+		GameStart.CreateScene("127.0.0.1:" + mPort);
+	}
+
+	// The application quits and starts again on the same save and server.
+	protected void Reboot()
+	{
+		EngineRunner.SendApplicationQuit();
+		Assert.Empty(EngineRunner.exceptions);
+		EngineRunner.Reset();
+		Application.persistentDataPath = mSaveDir;
+		GameStart.CreateScene("127.0.0.1:" + mPort);
 	}
 
 	protected static void Until(Func<bool> condition, int frames = 900)

@@ -72,7 +72,7 @@ public class MapTests : GameTest
 	}
 
 	[Fact]
-	public void EnoughStarsBreakABarrierAndTheEndBarrierBringsTheEnding()
+	public void EnoughStarsBreakABarrierAndTheEndBarrierBringsTheEndingOnceForGood()
 	{
 		BootToMap();
 		// Two stars are short of the barrier's four.
@@ -89,11 +89,21 @@ public class MapTests : GameTest
 		PressUntil("window_9_2", "ins_btn_close", () => Params.barrier["barrier1"].barrierOpen);
 		Until(() => PrefsMan.openAreaTop == 2);
 
-		Params.stage[2].stageStar = 1;
+		Params.stage[2].stageStar = 2;
 		PrefsMan.nowStageId = 2;
 		BackToMap();
-		Until(() => PrefsMan.isClear && !IsOpen("UIEnding"));
-		Assert.True(Params.endingBarrier.barrierOpen);
+		Until(UIEnding.IsExec);
+		Until(() => !UIEnding.IsExec() && !FadeManager.IsExec());
+		Assert.True(PrefsMan.isClear && Params.endingBarrier.barrierOpen);
+
+		// The next start keeps both broken: no star dialog, no second ending, the ending's button.
+		Reboot();
+		Until(() => { Tap(320f, 568f); return !UITitle.IsExec(); });
+		Until(() => IsOpen("UIWorld") && !FadeManager.IsExec());
+		EngineRunner.Run(120);
+		Assert.False(IsOpen("UIWindowDialog") || IsOpen("UIEnding"));
+		Assert.True(Params.barrier["barrier1"].barrierOpen);
+		PressUntil("btn_ending", "ins_btn_ending", () => IsOpen("UIEnding"));
 	}
 
 	[Fact]
