@@ -966,7 +966,7 @@ public class LWFObjectWrap : LWFObject {
                 // A dialog being closed pops the stack. If the popped entry is not this dialog, or
                 // no dialog is left, the overlay fades out and the stack is emptied.
                 if(lwf.m_hasDialogPlane) {
-                    GameObject del = sm_dialogStack.Pop();
+                    GameObject del = sm_dialogStack.Count > 0 ? sm_dialogStack.Pop() : null;
                     if(del != lwf.gameObject) {
                         backToMax = true;
                         nextDialogObj = null;

@@ -11,6 +11,9 @@ public abstract class GameTest : EngineTest
 
 	protected GameTest()
 	{
+		// A new process: signed out of Facebook, with no friends loaded.
+		FB.Logout();
+		GameResource.ClearUserData();
 		mServer.Start(mPort);
 		TimeMan.SetPause(false);
 		GameStart.CreateScene("127.0.0.1:" + mPort);

@@ -196,6 +196,19 @@ public class MapTests : GameTest
 	}
 
 	[Fact]
+	public void FacebookLoginFromTheProfileWindowLoadsFriendsAndTheWindowCloses()
+	{
+		BootToMap();
+		PressUntil("window_8", "ins_btn_close", () => !IsOpen("UIWindow8"));
+		PressUntil("btn_user_pic", "ins_btn_user_pic", () => IsOpen("UIWindow111"));
+		PressUntil("window_11_1", "ins_btn_facebook_login", () => IsOpen("UIWindow131"));
+		PressUntil("window_13_1", "ins_btn_login", () => !IsOpen("UIWindow131"));
+		Until(() => PrefsMan.snsFriends.Count == 2 && !UIWindow132.IsExec());
+		ServerDone();
+		PressUntil("window_11_1", "ins_btn_close", () => !IsOpen("UIWindow111"));
+	}
+
+	[Fact]
 	public void SettingsKeepTheSoundChoiceAndOpenTheHelp()
 	{
 		BootToMap();
