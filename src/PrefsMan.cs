@@ -5,7 +5,7 @@ using System.Collections.Generic;
 // 保存データ.
 // PlayerPrefsに名前ごとに保存する. Save()でファイルに書き出す.
 // サーバーに送るログ(stageData, purchaseData, goldGetData, heartBuyData)は
-// 空でない値を入れると後ろに追加され、string.Emptyを入れると消える.
+// 空でない値を入れると後ろに追加され、空の値では変わらない. 消すのはClearLogs().
 public static class PrefsMan
 {
 	public enum VersionState
@@ -28,11 +28,25 @@ public static class PrefsMan
 	static DateTime GetDate(string key) { return new DateTime(long.Parse(PlayerPrefs.GetString(key, "0"))); }
 	static void SetDate(string key, DateTime v) { PlayerPrefs.SetString(key, v.Ticks.ToString()); }
 
-	// ログに追加する. 空なら消す.
+	// ログに追加する.
 	static void AddLog(string key, string v)
 	{
-		string now = GetStr(key);
-		SetStr(key, string.IsNullOrEmpty(v) ? string.Empty : (now.Length == 0 ? v : now + cLogSeparator + v));
+		SetStr(key, JoinLog(GetStr(key), v));
+	}
+
+	// ログの後ろにつなぐ. 空の値は何も足さない.
+	public static string JoinLog(string log, string v)
+	{
+		return string.IsNullOrEmpty(v) ? log : (log.Length == 0 ? v : log + cLogSeparator + v);
+	}
+
+	// 送信待ちのログを消す.
+	public static void ClearLogs()
+	{
+		foreach (string key in new string[] { "stageData", "purchaseData", "goldGetData", "heartBuyData" })
+		{
+			SetStr(key, string.Empty);
+		}
 	}
 
 	public static void Save()

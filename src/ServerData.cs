@@ -178,15 +178,15 @@ public class ServerData
     {
         NameValueCollection postData = new NameValueCollection();
 
-        // Pending data is copied to the action* fields and then cleared, so the save sends it once
+        // Pending data is added to the action* fields and then cleared, so the save sends it once
         // only; new play recorded after this accumulates for the next save.
-        PrefsMan.actionStageData = PrefsMan.stageData;
-        PrefsMan.actionPurchaseData = PrefsMan.purchaseData;
-        PrefsMan.actionGoldGetData = PrefsMan.goldGetData;
+        PrefsMan.actionStageData = PrefsMan.JoinLog(PrefsMan.actionStageData, PrefsMan.stageData);
+        PrefsMan.actionPurchaseData = PrefsMan.JoinLog(PrefsMan.actionPurchaseData, PrefsMan.purchaseData);
+        PrefsMan.actionGoldGetData = PrefsMan.JoinLog(PrefsMan.actionGoldGetData, PrefsMan.goldGetData);
 
-        // Only the action* copies hold this data now; if the request fails, it has to be restored
-        // from them.
-        PrefsMan.actionHeartBuyData = PrefsMan.heartBuyData;
+        // Only the action* copies hold this data now; what a failed request left in them is kept,
+        // and the new data goes after it.
+        PrefsMan.actionHeartBuyData = PrefsMan.JoinLog(PrefsMan.actionHeartBuyData, PrefsMan.heartBuyData);
        
 
         D.DTLog("PrefsMan.stageData:" + PrefsMan.stageData);
@@ -197,10 +197,7 @@ public class ServerData
         D.DTLog("PrefsMan.actionPurchaseData:" + PrefsMan.actionPurchaseData);
         D.DTLog("PrefsMan.actionGoldGetData:" + PrefsMan.actionGoldGetData);
         
-        PrefsMan.stageData = string.Empty;
-        PrefsMan.purchaseData = string.Empty;
-        PrefsMan.goldGetData = string.Empty;
-        PrefsMan.heartBuyData = string.Empty;
+        PrefsMan.ClearLogs();
 
 
         // Empty categories are left out completely, but clear is always sent.

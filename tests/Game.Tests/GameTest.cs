@@ -125,7 +125,7 @@ public abstract class GameTest : EngineTest
 		return WaitFirstMove();
 	}
 
-	static GameEngine.Field WaitFirstMove()
+	protected static GameEngine.Field WaitFirstMove()
 	{
 		Until(() => UITutorial.IsExec() || IsReady());
 		if (UITutorial.IsExec())
