@@ -10,9 +10,10 @@ public class NextInstant : ModeBase {
         } else if (PrefsMan.isSolverMode) {
             PrefsMan.nowStageId++;
             // The flag is read again after nowStageId moves on. Only if it now reads false are the
-            // solved stages written and the range reset.
+            // solved stages written, nowStageId put back on the range's first stage and the range reset.
             if (!PrefsMan.isSolverMode) {
                 ResourceManager.WriteAllText("solvedstage_"+PrefsMan.solverModeStart+"-"+PrefsMan.solverModeEnd+".txt", PrefsMan.solverModeSolvedString);
+                PrefsMan.nowStageId          = PrefsMan.solverModeStart;
                 PrefsMan.solverModeStart     = -1;
                 PrefsMan.solverModeEnd       = -1;
                 Main.ChangeMode(Mode.DebugMenu);

@@ -297,5 +297,5 @@ public static class PrefsMan
 	public static float solvedStaminaRate;
 	public static float solvedPreStaminaRate;
 	public static int solvedLimitStamina;
-	public static bool isSolverMode { get { return solverModeStart >= 0 && solverModeStart <= nowStageId && nowStageId <= solverModeEnd; } }
+	public static bool isSolverMode { get { return solverModeStart >= 0 && solverModeStart <= nowStageId && nowStageId <= solverModeEnd && nowStageId < Params.stage.Count; } }
 }

@@ -74,4 +74,17 @@ public class DebugMenuTests : GameTest
 		}
 		Assert.True(f.IsWin());
 	}
+
+	[Fact]
+	public void ARunPastTheLastStageEndsAfterItAndTheSaveStillOpensTheMap()
+	{
+		File.Delete("solvedstage_3-9.txt");
+		Solver(3, 9);
+		Gui("Start");
+		Until(() => Main.GetMode() == Mode.Game);
+		Until(() => Main.GetMode() == Mode.DebugMenu && PrefsMan.solverModeStart == -1, 3000);
+		Assert.Contains("Move:Win:", File.ReadAllText("solvedstage_3-9.txt"));
+		Reboot();
+		BootToMap();
+	}
 }
