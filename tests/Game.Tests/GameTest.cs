@@ -84,6 +84,15 @@ public abstract class GameTest : EngineTest
 		EngineRunner.Frame();
 	}
 
+	// An attack item from stock on the enemy of cell id, brought down to 1 HP first: it falls.
+	protected static void Attack(GameEngine.Field f, int id)
+	{
+		f.enemy[id].hp = 1;
+		PressUntil("main_2", "ins_btn_item_1", UIWindow3.IsExec);
+		PressUntil("window_3_1", "ins_btn_item_use", UIWindow2.IsExec);
+		Until(() => { TapCell(id % 7, id / 7); return !UIMain2.IsExecItem(); });
+	}
+
 	protected static GameEngine.Field field
 	{
 		get

@@ -222,13 +222,8 @@ public class PlayTests : GameTest
 		BootToMap();
 		PrefsMan.itemAttack1Num = 2;
 		GameEngine.Field f = EnterStage(1);
-		foreach (int id in new[] { f.ConvId(5, 3), f.ConvId(3, 5) })
-		{
-			f.enemy[id].hp = 1;
-			PressUntil("main_2", "ins_btn_item_1", UIWindow3.IsExec);
-			PressUntil("window_3_1", "ins_btn_item_use", UIWindow2.IsExec);
-			Until(() => { TapCell(id % 7, id / 7); return !UIMain2.IsExecItem(); });
-		}
+		Attack(f, f.ConvId(5, 3));
+		Attack(f, f.ConvId(3, 5));
 		Until(UIResult.IsExec);
 		PressUntil("result", "ins_btn_next_level", () => UIResult.sButtonGoto != UIResult.ButtonGoto.None);
 		Until(() => field != null && field != f);

@@ -42,14 +42,6 @@ public class StageLogTests : GameTest
 		Assert.Equal("2:1,1/1/1,1,1,1,1,1,1,3:1:3,/1/1,3:1:3", LogSentAtNextStart());
 	}
 
-	static void Attack(GameEngine.Field f, int id)
-	{
-		f.enemy[id].hp = 1;
-		PressUntil("main_2", "ins_btn_item_1", UIWindow3.IsExec);
-		PressUntil("window_3_1", "ins_btn_item_use", UIWindow2.IsExec);
-		Until(() => { TapCell(id % 7, id / 7); return !UIMain2.IsExecItem(); });
-	}
-
 	[Fact]
 	public void ARetireThenARetryAreBothLogged()
 	{
