@@ -46,9 +46,8 @@ public class HistoryQueue<T>
         {
             mQueue[i] = init_data;
         }
-        // mCount is not reset here, so re-initialising a used queue keeps its old count; call
-        // Clear to reset both.
         mTop = 0; // データ用の変数.
+        mCount = 0;
     }
 
     /// <summary>

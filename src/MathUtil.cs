@@ -62,7 +62,7 @@ public class MathUtil
 		rate = rate*(1f-start_rate)+start_rate;
 		// The curve x^2 is remapped from start_rate to 1 so that the result is 0 at rate 0 and 1
 		// at rate 1; start_rate must be below 1.
-		return (rate*rate-start_rate*start_rate)/(1f-start_rate);
+		return (rate*rate-start_rate*start_rate)/(1f-start_rate*start_rate);
 	}
 	public static float Get1IsHighSlow( float rate )
 	{
@@ -479,10 +479,8 @@ public class MathUtil
 			// parameter order.
 			Vector4 hermite = new Vector4( p0, p1, v0, v1 );
 			mParamList.Add( new Param( key_frame, next_key_frame, CreateParam( sHERMITE, hermite ) ) );
-			// Only key_frame updates the range, so the end frame grows only when a later segment
-			// starts; the final segment's next_key_frame is not included.
 			if( key_frame < mStartFrame ) mStartFrame = key_frame;
-			if( key_frame > mEndFrame ) mEndFrame = key_frame;
+			if( next_key_frame > mEndFrame ) mEndFrame = next_key_frame;
 		}
 	}
 
@@ -792,10 +790,9 @@ public class MathUtil
 		for (int i = 0; i < input.Length - 1; i++)
 		{
 			int remaining = input.Length - i;
-			// This is a Fisher-Yates style swap, but it draws from [0, remaining) instead of [i,
-			// Length), so already-placed slots can be swapped again. The % guards the case where
+			// A Fisher-Yates swap that draws from [i, Length). The % guards the case where
 			// Random.value equals 1.
-			int newIdx = (int)(UnityEngine.Random.value * remaining) % remaining;
+			int newIdx = i + (int)(UnityEngine.Random.value * remaining) % remaining;
 			int val = temp[i];
 			temp[i] = temp[newIdx];
 			temp[newIdx] = val;
@@ -865,7 +862,7 @@ public class MathUtil
 			if (Vector3.Cross(target_dir, upVector).sqrMagnitude < cEPS)
 			{
 				upDir = rotation * Vector3.up;
-				if (Vector3.Cross(upDir, upVector).sqrMagnitude < cEPS)
+				if (Vector3.Cross(upDir, target_dir).sqrMagnitude < cEPS)
 				{
 					upDir = rotation * Vector3.right;
 				}
@@ -940,9 +937,8 @@ public class MathUtil
 	public static int GetRandChoiceId( int length, int skip_id = -1 )
 	{
 		int id = GetRand( length );
-		// The skipped id maps to the next one, wrapping around, so that id is chosen twice as
-		// often; length 1 with skip 0 still returns 0.
-		if( id == skip_id ) id = (id+1)%length;
+		// The skipped id is drawn again; length 1 with skip 0 still returns 0.
+		while( id == skip_id && length > 1 ) id = GetRand( length );
 		return id;
 	}
 	// id_aにid_bが入らないように、

@@ -58,6 +58,7 @@ namespace Hit2D
         {
             SetOwner(game_object);
             SetType(EType.Circle);
+            mAABB.Set(mCenter, mRadius);
         }
 
         public AABB GetAABB()

@@ -492,8 +492,8 @@ namespace Hit2D
             }
         }
         /// <summary>
-        /// Tests attribute bits only, with no geometric check, so any matching tile in the clamped
-        /// range counts as a hit.
+        /// A tile whose data shares a bit with the box's attribute and that overlaps the box counts
+        /// as a hit.
         /// </summary>
         public bool IsHitAABB(AABB static_obj)
         {
@@ -512,7 +512,7 @@ namespace Hit2D
                         continue;
                     }
                     byte tile_data = mField[GetID(i, j)];
-                    if ((static_obj.GetHitAttribute() & tile_data) != 0)
+                    if ((static_obj.GetHitAttribute() & tile_data) != 0 && Hit2D.Intersect.CheckHitAABBvsAABB(CreateAABB(i, j), static_obj))
                     {
                         return true;
                     }
@@ -650,7 +650,7 @@ namespace Hit2D
 
             MeshCreator field_mesh = new MeshCreator();
             UnityEngine.Material field_mt = new UnityEngine.Material(UnityEngine.Shader.Find("Transparent/Diffuse"));
-            field_mt.color = new UnityEngine.Color(1, 1, 1, 0.5f);
+            field_mt.color = new UnityEngine.Color(r, g, b, a);
 
             for (int i = 0; i < mTileNumX; i++)
             {

@@ -83,6 +83,11 @@ public class Hit2DTests
 		Hit2D.AABB masked = Box(1.2f, 1.2f, 1.5f, 1.5f);
 		masked.SetHitAttribute(0x01);
 		Assert.False(grid.IsHit(masked));
+		// A box wholly outside the grid hits none of the edge tiles it clamps to.
+		Assert.True(grid.IsHitAABB(Box(1.2f, 1.2f, 1.5f, 1.5f)));
+		grid.SetTileData(3, 1, 0x80);
+		Assert.False(grid.IsHitAABB(Box(5f, 1.2f, 6f, 1.5f)));
+		grid.SetTileData(3, 1, 0x00);
 
 		RayCast ray = new RayCast();
 		ray.Set(new Vector2(0.1f, 1.5f), new Vector2(3.9f, 1.5f));

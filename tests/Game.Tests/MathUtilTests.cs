@@ -36,9 +36,15 @@ public class MathUtilTests
 		MathUtil.FunctionCurveHasParam hermite = new MathUtil.FunctionCurveHasParam();
 		hermite.AddHermite(0f, 1f, 0f, 0f, 1f, 0f);
 		Assert.Equal(0.5f, hermite.Get(0.5f), 4);
+		// A segment from 0 to 1 that starts upwards heads right by its middle.
+		MathUtil.FunctionCurveVector3 path = new MathUtil.FunctionCurveVector3();
+		path.AddHermite(0f, 1f, Vector3.zero, Vector3.up, Vector3.right, Vector3.zero);
+		Assert.True(path.GetDir(0.5f).x > 0.9f);
 
 		Assert.Equal(0.125f, MathUtil.Get1IsSlowSlow(0.25f), 4);
 		Assert.Equal(0.875f, MathUtil.Get1IsSlowSlow(0.75f), 4);
+		Assert.Equal(1f, MathUtil.Get1IsSlowHigh(1f, 0.5f), 4);
+		Assert.Equal(0f, MathUtil.Get1IsSlowHigh(0f, 0.5f), 4);
 
 		MathUtil.ParabolaFunc jump = new MathUtil.ParabolaFunc();
 		jump.SetupMaxHeight(0f, 0f, 2f);
@@ -57,6 +63,8 @@ public class MathUtilTests
 		Assert.Equal(new[] { -2f, 2f }, MathUtil.SolveParaBola(1f, 0f, -4f));
 		Assert.Null(MathUtil.SolveParaBola(1f, 0f, 4f));
 		Assert.Equal(new Vector3(1f, 2f, 0f), MathUtil.GetPlanePosition(Vector3.forward, new Vector3(1f, 2f, -5f), Vector3.forward, 0f));
+		// With no up vector the turn keeps the current up.
+		Assert.Equal(Vector3.up, MathUtil.GetHomingRotation(Vector3.forward, Quaternion.identity, 360f) * Vector3.up);
 		int[] ids = MathUtil.CreateShuffleIdArray(6);
 		System.Array.Sort(ids);
 		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, ids);
