@@ -283,7 +283,7 @@ public class Character : HasFiber
 
 		if(next == pos)
 		{
-			next = Vector2.Lerp(pos, player, DataMan.GetF(EId.AnimRateWithBlocked));
+			next = Vector3.Lerp(pos, player, DataMan.GetF(EId.AnimRateWithBlocked));
 		}
 
 		// A new destination restarts the lerp from the start cell; a positive rate then overrides

@@ -50,12 +50,12 @@ public class DamageMoveSin
 			if( start_move_speed > 0.0f )
 			{
 				// The speed ratio maps to a phase: positive gives 0 to 90 degrees, and negative
-				// adds 180 degrees so the sine starts out negative.
+				// gives 180 to 270 degrees so the sine starts out negative.
 				mAngle		= start_move_speed / max_impact * Mathf.PI /2.0f;
 			}
 			else
 			{
-				mAngle		= start_move_speed / max_impact * Mathf.PI /2.0f + Mathf.PI;
+				mAngle		= -start_move_speed / max_impact * Mathf.PI /2.0f + Mathf.PI;
 			}
 		}
 	}

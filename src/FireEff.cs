@@ -50,6 +50,7 @@ public class FireEff : HasFiber
 			yield return null;
 		}
 		
+		Destroy(renderer.material);
 		Destroy(gameObject);
 	}
 

@@ -305,7 +305,7 @@ public class GameEngine
 			if(hp <= 0)
 			{
 				//dead
-				if(viewObject != null)
+				if(viewObject != null && !GameEngine.Field.isSimulation)
 				{
 					viewObject.CallDead();
 				}
@@ -327,7 +327,7 @@ public class GameEngine
 					}
 				}
 				
-				if(viewObject != null)
+				if(viewObject != null && !GameEngine.Field.isSimulation)
 				{
 					viewObject.UpdatePosition(posX, posY);
 				}
@@ -1579,7 +1579,8 @@ public class GameEngine
 		private bool IsCanRailPathMove(int nx, int ny, int move_dir)
 		{
 			int come_from = ConvEnemyComeFrom(move_dir);
-			if(CanTerrainMove(nx, ny, 0))
+			// A cell that holds an enemy, or that another rail enemy moves into, is taken.
+			if(CanTerrainMove(nx, ny, 0) && enemy[ConvId(nx, ny)] == null && nextEnemy[ConvId(nx, ny)] == null)
 			{
 				switch(terrain[ConvId(nx, ny)])
 				{
@@ -2198,11 +2199,11 @@ public class GameEngine
 				{
 					p.hp -= e.hp;
 					e.hp = 0;
-					p.SyncHP();
-					SoundMan.Play(SndId.SE_win);
 					
 					if(!is_simulation)
 					{
+						p.SyncHP();
+						SoundMan.Play(SndId.SE_win);
 						Vector3 move_dir = new Vector3(p.nextPosX-p.posX, -(p.nextPosY - p.posY), 0);
 						if(move_dir.sqrMagnitude < 0.1f)
 						{
@@ -2676,7 +2677,7 @@ public class GameEngine
 							IEnumerator exec_battle = OnBattlePlayer(false, player[i], enemy[i]);
 							while(exec_battle.MoveNext()){ yield return null; }
 							bool is_win = (bool)exec_battle.Current;
-							if(is_win)
+							if((!isSimulation) && is_win)
 							{
 								OnItemDropCheck(item_obj_list, i);
 							}
@@ -3182,7 +3183,7 @@ public class GameEngine
 			}
 			if(terrainObj[id] != null)
 			{
-				GameObject.Destroy(terrainObj[id]);
+				terrainObj[id].renderer.enabled = false;
 			}
 			
 			RecordNowData();
@@ -3252,6 +3253,13 @@ public class GameEngine
 			stamina = node["stamina"].AsInt;
 			updateLeftTurn = node["updateLeftTurn"].AsInt;
 			
+			foreach(Actor act in deadPlayer)
+			{
+				if(act.viewObject != null)
+				{
+					act.viewObject.CallDead();
+				}
+			}
 			deadPlayer = new List<Actor>();
 			if(node.ContainsKey("deadPlayer"))
 			{

@@ -319,8 +319,8 @@ public class GameMain : ModeBase
 			}
 		}while( is_check_end == false );
 
-		// solve_data stays null if the first pass finds no win.
-		PrintTurnList(solve_data);
+		// solve_data stays null if the first pass finds no win, and then nothing is printed.
+		if( solve_data != null ) PrintTurnList(solve_data);
 	}
 
 	IEnumerator ExecCheckField()

@@ -30,18 +30,16 @@ public class InGameCounter : MonoBehaviour
 
     Color32 col = new Color32(255, 255, 255, (byte)(255.0f * alpha));
 
-    // Centers horizontally on the summed width; the vertical offset uses the width of the "0"
-    // glyph as its height.
-    Vector3 offs = new Vector3( -max_width * 0.5f, -num_font[0].pixel.x * 0.5f, 0.0f );
-    // Digits come out lowest first and offs.x grows to the right, so the glyphs are laid down from
-    // left to right in that order.
+    // Centers horizontally on the summed width and vertically on the height of the "0" glyph.
+    Vector3 offs = new Vector3( max_width * 0.5f, -num_font[0].pixel.y * 0.5f, 0.0f );
+    // Digits come out lowest first, so they are laid down from the right edge leftwards.
     do {
       // １文字目出力
       int n = num % num_font.Length;
+      offs.x -= num_font[n].pixel.x;
       mesh.AddRectangleXY( offs, num_font[n].pixel.x, num_font[n].pixel.y );
       mesh.AddRectangleUV( num_font[n] );
       mesh.AddRectangleColor( col );
-      offs.x += num_font[n].pixel.x;
       num = num / num_font.Length;
     } while (num > 0);
   }

@@ -263,7 +263,7 @@ public class SlideMove4
 			{
 				state = Move.None;
 				if ( mMoveScalarRate >= slideCancelMoveLimit )
-					lastInputState = Move.Up;
+					lastInputState = Move.Down;
 				break;
 			}
 			
@@ -296,7 +296,7 @@ public class SlideMove4
 			{
 				state = Move.None;
 				if ( mMoveScalarRate >= slideCancelMoveLimit )
-					lastInputState = Move.Down;
+					lastInputState = Move.Up;
 				break;
 			}
 			

@@ -18,7 +18,7 @@ public class Status : MonoBehaviour
 		// ゲージは数字の下、左端をそろえて縮める.
 		float rate = (mMaxHp > 0) ? Mathf.Clamp((float)mHp / mMaxHp, 0.0f, 1.0f) : 0.0f;
 		UVData gauge = UVData.CreateClipAnchorLeft(mGauge, rate);
-		Vector3 pos = new Vector3(-mGauge.pixel.x * 0.5f, -mNumFont[0].pixel.x * 0.5f - mGauge.pixel.y, 0.0f);
+		Vector3 pos = new Vector3(-mGauge.pixel.x * 0.5f, -mNumFont[0].pixel.y * 0.5f - mGauge.pixel.y, 0.0f);
 		mesh.AddRectangleXY(pos, gauge.pixel.x, gauge.pixel.y);
 		mesh.AddRectangleUV(gauge);
 		mesh.AddRectangleColor(new Color32(255, 255, 255, (byte)(255.0f * mAlpha)));

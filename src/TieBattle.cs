@@ -419,6 +419,11 @@ public class TieBattle : HasFiber
 	
 	void OnDestroy()
 	{
+		SoundMan.StopAll(SndId.SE_slot_loop);
+		if(mBtnStop != null)
+		{
+			mBtnStop.DestroyAll();
+		}
 	}
 
 	// Update is called once per frame

@@ -774,8 +774,8 @@ public class UIMain2 : HasFiber
 				mLwf.SetVisibleMovie( cEffFlash[ a ], false );
 			}
 
-			// Counters only exist once this callback runs. Before that, SyncItemNum and SetNum see
-			// null entries.
+			// Counters only exist once this callback runs. Before that, SyncItemNum returns at once
+			// and SetNum sees null entries.
 			SyncItemNum();
 			
 			SetVisibleHint( mField.isShowHint );
@@ -842,7 +842,7 @@ public class UIMain2 : HasFiber
 
 	void SyncItemNum()
 	{
-		if ( mItem1Num == null ) 
+		if ( mItem1Num[ 0 ] == null ) 
 		{
 			return;
 		}

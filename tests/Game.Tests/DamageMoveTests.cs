@@ -19,5 +19,11 @@ public class DamageMoveTests : EngineTest
 		EngineRunner.Frame();
 		Assert.Equal(rest, shake.transform.localPosition);
 		Assert.True(Mathf.Abs(rest.x) < 0.5f);
+
+		// A hit the other way starts the shake the other way.
+		EngineRunner.Run(60);
+		shake.AddDamage(new Vector3(-3f, 0f, 0f));
+		EngineRunner.Frame();
+		Assert.Equal(-2f, shake.transform.localPosition.x, 3);
 	}
 }

@@ -103,6 +103,15 @@ public class GameEngineTests : GameTest
 		Move(f, 1, 0);
 		Assert.Equal(rode == 2 ? 2 : 4, rider.posX);
 
+		// A rider heading into another that stays for the player coming at it takes the other way.
+		GameEngine.Field r = Board(1);
+		GameEngine.Actor rear = Enemy(r, 2, 5);
+		GameEngine.Actor front2 = Enemy(r, 3, 5);
+		rear.moveDir = front2.moveDir = Const.MoveDir_Right;
+		Player(r, 4, 5, 9);
+		Move(r, -1, 0);
+		Assert.Same(rear, r.enemy[r.ConvId(1, 5)]);
+
 		GameEngine.Field g = Board(1);
 		GameEngine.Actor spiked = Player(g, 2, 3);
 		Move(g, 1, 0);
@@ -198,6 +207,13 @@ public class GameEngineTests : GameTest
 	public void TheSolverFindsTheMovesThatWinAStage()
 	{
 		GameEngine.Field f = Board(0, false);
+		// A combo high enough that every win would drop an item.
+		f.combo = 10;
+		Character view = f.player[f.ConvId(2, 3)].viewObject;
+		Vector3 at = view.transform.localPosition;
+		MeshFilter hp = view.GetComponentsInChildren<Status>()[0].GetComponent<MeshFilter>();
+		Vector3[] shown = hp.mesh.vertices;
+		string drops = PrefsMan.stageGetItemData;
 		GameEngine.FieldTurn.ResetFieldTurnSerialId();
 		GameEngine.FieldTurn.limitStamina = -1;
 		TurnSolver solver = new TurnSolver(new GameEngine.FieldTurn(f));
@@ -213,5 +229,11 @@ public class GameEngineTests : GameTest
 		}
 		Assert.True(replay.IsWin());
 		Assert.Equal(3, moves.Count);
+		// The search leaves the board on screen and the play log alone.
+		EngineRunner.Frame();
+		Assert.Equal(at, view.transform.localPosition);
+		Assert.Equal(shown, hp.mesh.vertices);
+		Assert.True(f.enemy[f.ConvId(4, 3)].viewObject != null);
+		Assert.Equal(drops, PrefsMan.stageGetItemData);
 	}
 }

@@ -42,6 +42,15 @@ public class SlideMove4Tests : EngineTest
 		Assert.True(slide.IsDirFixEnd());
 		Assert.Equal(SlideMove4.Move.Right, slide.lastInputState);
 		Assert.Equal(0.5f, slide.moveRate, 3);
+
+		// A swipe down commits down.
+		Press(100f, 100f);
+		slide.Update();
+		MoveTo(slide, 100f, 90f);
+		MoveTo(slide, 100f, 0f);
+		Release();
+		slide.Update();
+		Assert.Equal(SlideMove4.Move.Down, slide.lastInputState);
 	}
 
 	[Fact]

@@ -53,4 +53,21 @@ public class TerrainAtlasTests : EngineTest
 		Assert.Equal(new Vector2(100f, 100f), one.uvdata[0].pixel);
 		Assert.Equal("UI/no_icon", one.uvdata[0].name);
 	}
+
+	[Fact]
+	public void ANumberReadsFromItsHighestDigit()
+	{
+		AtlasLoader atlas = new AtlasLoader();
+		atlas.LoadFromResource("icon2d/icon2d.json");
+		UVData[] font = new UVData[10];
+		for (int i = 0; i < 10; i++)
+		{
+			font[i] = atlas.GetUV("num_hp_2_" + i);
+		}
+		MeshCreator mesh = new MeshCreator();
+		InGameCounter.ApplyToCountAlignCenter(mesh, 12, font);
+		// The 2 comes first and stands on the right half, the 1 on the left.
+		Assert.Equal(0f, mesh.vertices[0].x);
+		Assert.Equal(-64f, mesh.vertices[4].x);
+	}
 }
