@@ -38,7 +38,9 @@ public class HttpRequestManager : MonoBehaviour {
 	}
 
 	void Awake() {
-		hostServer = string.Empty;
+		if (hostServer == null) {
+			hostServer = string.Empty;
+		}
 	}
 
 	public static void SetHostServer(string newHost) {

@@ -212,7 +212,7 @@ public class HttpRequester:MonoBehaviour
             NameValueCollection responseHeaders = new NameValueCollection();
             while (!www.isDone && string.IsNullOrEmpty(www.error) && timeOutCountDown >= 0)
             {
-                timeOutCountDown -= (timeOut > 0) ? Time.deltaTime : 0;
+                timeOutCountDown -= (timeOut > 0) ? 0.26666668f : 0;
 
                 yield return new WaitForSeconds(0.26666668f);
             }

@@ -468,7 +468,7 @@ public class SelectStage : ModeBase {
 				// s gives 312.5. A near-zero frame time stops the motion instead of dividing by
 				// it.
 				if( TimeMan.deltaGameTime > 0.0001f ){
-					speed /= TimeMan.deltaGameTime;
+					speed = Mathf.Min(speed / TimeMan.deltaGameTime, max_speed);
 					move_lerp = lerp_dir.normalized * speed;
 				}else{
 					move_lerp = Vector3.zero;

@@ -154,7 +154,13 @@ public class SelectStageBG : HasFiber {
 	}
 
 	public static void DestroyAll() {
+		if(sGameObject != null) {
+			foreach(MeshRenderer render in sGameObject.GetComponentsInChildren<MeshRenderer>()) {
+				Destroy(render.material);
+			}
+		}
 		GameObject.Destroy(sGameObject);
+		sGameObject = null;
 	}
 
 	private List<GameObject> mObj;

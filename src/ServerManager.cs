@@ -266,6 +266,7 @@ public class ServerManager : MonoBehaviour
 	private IEnumerator SNSConnectCore() 
 	{
 		isHttpBusy = true;
+		httpErrorString = string.Empty;
 		// SNS linking needs a session, so it logs in first when not already logged in. A login
 		// error stops the link request.
 		if (!PrefsMan.isLoginOK) {
@@ -431,6 +432,7 @@ public class ServerManager : MonoBehaviour
 	private IEnumerator SaveCore() 
 	{
 		isHttpBusy = true;
+		httpErrorString = string.Empty;
 		if (!PrefsMan.isLoginOK) {
 			if(string.IsNullOrEmpty(PrefsMan.GetUUID())) {
 				PrefsMan.SaveUUID(PrefsMan.CreateUUID(true));
@@ -486,13 +488,15 @@ public class ServerManager : MonoBehaviour
 		yield return StartCoroutine(HttpRequest(ServerData.Instance.webAPI_heart_send));
 		// A null or empty target means the heart went to everyone, so the global send time is
 		// stamped. Otherwise only that friend's receive time is stamped, if the friend is in the
-		// list.
-		if( string.IsNullOrEmpty(send_face_book_id) ) {
-			PrefsMan.heartSendDateTime = DateTime.Now;
-		} else {
-			ServerData.Friend user = ServerData.Instance.SNSFriends.Find(x => x.facebook_id == send_face_book_id );
-			if(user != null) {
-				user.recieveHeartDateTime = DateTime.Now;
+		// list. A failed send stamps nothing, so it can be sent again.
+		if( string.IsNullOrEmpty(httpErrorString) ) {
+			if( string.IsNullOrEmpty(send_face_book_id) ) {
+				PrefsMan.heartSendDateTime = DateTime.Now;
+			} else {
+				ServerData.Friend user = ServerData.Instance.SNSFriends.Find(x => x.facebook_id == send_face_book_id );
+				if(user != null) {
+					user.recieveHeartDateTime = DateTime.Now;
+				}
 			}
 		}
 		isHttpBusy = false;

@@ -134,7 +134,7 @@ public class UIBtnFriend : HasFiber
 					timeOutCountDown -= Time.deltaTime;
 					yield return null;
 				}
-				if (www.isDone)
+				if (www.isDone && string.IsNullOrEmpty(www.error))
 				{
 					// The first load builds the mesh, since CreateTex only runs once a texture
 					// exists. Later loads only swap the material texture.
@@ -145,6 +145,10 @@ public class UIBtnFriend : HasFiber
 					}
 					else
 					{
+						if(mLoadTex != GameResource.friendNoTexture)
+						{
+							Destroy(mLoadTex);
+						}
 						mLoadTex	= www.textureNonReadable;
 						MeshRenderer render	= GetComponent<MeshRenderer>();
 						render.enabled = true;

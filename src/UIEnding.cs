@@ -14,15 +14,13 @@ public class UIEnding : HasFiber
 
     
     /// <summary>
-    /// Buttons are put to sleep only once the LWF has loaded. The pop in OnDestroy runs even if
-    /// loading never finished, which would unbalance the push and pop.
+    /// Buttons are put to sleep when the ending is set up, so the pop in OnDestroy always has its
+    /// push, even if loading never finished.
     /// </summary>
     private void LwfInitCallback(int id)
     {
         if (id == mLwf.LwfId)
         {
-            LWFObjectWrap.PushButtonSleepAllLWF();
-
             mLwf.AddButton("ins_btn_skip", "ins_btn_skip_rect", ButtonCallback);
 
             SetExec(0, ExecMoveAndDestroy());
@@ -80,6 +78,7 @@ public class UIEnding : HasFiber
 
     private void Set(string path_dir)
     {
+        LWFObjectWrap.PushButtonSleepAllLWF();
         mLwf = LWFObjectWrap.AddGUI(path_dir, String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
         // Layer 9 is set both here and after loading, so the ending draws above the other UI from
         // the start.

@@ -24,7 +24,7 @@ public class UIPartsGold : HasFiber
 	static GameObject sGameObject;
 	bool mIsAutoGoldSet = true;
 
-	void Start()
+	void Awake()
 	{
 		mLwf = LWFObjectWrap.AddGUI( "UI/parts_gold/parts_gold", "",
 		                             "UI/Font/",

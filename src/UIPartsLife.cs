@@ -21,7 +21,7 @@ public class UIPartsLife : HasFiber {
     UICounter mHeartMin = null;
     UICounter mHeartSec = null;
 
-    void Start() {
+    void Awake() {
         mLwf = LWFObjectWrap.AddGUI("UI/parts_life/parts_life", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback);
         mLwf.SetLayerId(9);
     }

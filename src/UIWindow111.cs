@@ -113,8 +113,8 @@ public class UIWindow111 : UIHasBack
 	
 	//-----------------------------------------------
 	private void SyncExplanation(){
-		// Both branches below write the same text field, so the heart message always overwrites
-		// the login message.
+		// Both branches below write the same text field; the heart message is written only once
+		// logged in, so the login message stays until then.
 		if(!SNSManager.Instance.IsLogin){
 			mLwf.SetText("txt_messege", DataMan.GetS(SId.NoFacebookLoginExplanation));
 			mLwf.SetVisibleMovie("ins_btn_facebook_login", true, false);	// 表示.
@@ -123,10 +123,10 @@ public class UIWindow111 : UIHasBack
 		}
 		
 		if(IsCanSendHeart()){
-			mLwf.SetText("txt_messege", DataMan.GetS(SId.CanSendHeartExplanation));
+			if(SNSManager.Instance.IsLogin) mLwf.SetText("txt_messege", DataMan.GetS(SId.CanSendHeartExplanation));
 			mLwf.SetVisibleMovie("ins_btn_sent_life", true, false);	// 表示.
 		}else{
-			mLwf.SetText("txt_messege", DataMan.GetS(SId.CannotSendHeartExplanation));
+			if(SNSManager.Instance.IsLogin) mLwf.SetText("txt_messege", DataMan.GetS(SId.CannotSendHeartExplanation));
 			mLwf.SetVisibleMovie("ins_btn_sent_life", false, false);
 		}
 	}

@@ -206,9 +206,10 @@ public class UIWindow112 : UIHasBack
 
 	private IEnumerator SeqLoadFace()
 	{
-		if (!String.IsNullOrEmpty (mFriend.image_url))
+		ServerData.Friend friend = mFriend;
+		if (!String.IsNullOrEmpty (friend.image_url))
 		{
-			using(var www = new WWW(mFriend.image_url))
+			using(var www = new WWW(friend.image_url))
 			{
 				// Gives up on the image after 30 seconds of frame time; the loop also exits as
 				// soon as an error is reported.
@@ -219,8 +220,8 @@ public class UIWindow112 : UIHasBack
 					yield return null;
 				}
 	
-				// 上の条件でwhileから抜けてタイムアウトしてない時だけ
-				if(timeOutCountDown >= 0 && string.IsNullOrEmpty(www.error))
+				// 上の条件でwhileから抜けてタイムアウトしてない時だけ. 別の友達に切り替わっていたら使わない.
+				if(timeOutCountDown >= 0 && string.IsNullOrEmpty(www.error) && friend == mFriend)
 				{
 					// Swaps the cached user picture in the LWF; on timeout or error the default
 					// picture stays.
@@ -250,6 +251,9 @@ public class UIWindow112 : UIHasBack
 		{
 			Instance.mFriend = friend;
 			Instance.SyncFriendData ();
+			// The default picture comes back before the new friend's face is loaded.
+			LWFObjectWrap.LoadMaterial(cCacheName);
+			LWFObjectWrap.SaveMaterial(cCacheName);
 			Main.AddExecList(Instance.SeqLoadFace());
 		}
 	}
@@ -265,6 +269,7 @@ public class UIWindow112 : UIHasBack
 			this.mLwf.AddButton("ins_btn_close", "ins_btn_close_rect", ButtonCallback);
 			this.mLwf.AddButton("ins_btn_receive_life", "ins_btn_receive_life_rect", ButtonCallback);
 			this.mLwf.AddButton("ins_btn_sent_life", "ins_btn_sent_life_rect", ButtonCallback);
+			LWFObjectWrap.SaveMaterial(cCacheName);	// キャッシュで使われるので、先に取っておく.
 			SyncFriendData();
 			Main.AddExecList(SeqLoadFace());
 			SetExec((int)State.Start, ExecStart());
@@ -286,6 +291,7 @@ public class UIWindow112 : UIHasBack
 
 	void OnDestroy()
 	{
+		LWFObjectWrap.LoadMaterial(cCacheName);
         LWFObjectWrap.Remove(mLwf);
 
 		sGameObject = null;

@@ -66,9 +66,9 @@ public class UIWorld : HasFiber
 				yield return null;
 			}
 		
-			// A null texture means the download or image decode failed; the file is not written,
-			// so sharing goes ahead without the image.
-			if(pic_www.texture != null) {
+			// An error or a null texture means the download or image decode failed; the file is
+			// not written, so sharing goes ahead without the image.
+			if(string.IsNullOrEmpty(pic_www.error) && pic_www.texture != null) {
 				File.WriteAllBytes(file_path, pic_www.bytes);
 			}
 		}

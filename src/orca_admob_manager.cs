@@ -25,7 +25,7 @@ public class orca_admob_manager : orca_ad_manager {
     /// <summary>
     /// シングルトン概念
     /// </summary>
-    private orca_admob_manager sInstance;
+    private static orca_admob_manager sInstance;
 
     /// <summary>
     ///　現在の広告のステータスを管理

@@ -8,7 +8,7 @@ public class orca_aid_manager : orca_ad_manager {
     /// <summary>
     /// シングルトン概念
     /// </summary>
-    private orca_aid_manager sInstance;
+    private static orca_aid_manager sInstance;
 
     /// <summary>
     ///　現在の広告のステータスを管理

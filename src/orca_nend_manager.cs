@@ -16,7 +16,7 @@ public class orca_nend_manager : orca_ad_manager {
     /// <summary>
     /// シングルトン概念
     /// </summary>
-    private orca_nend_manager sInstance;
+    private static orca_nend_manager sInstance;
 
     /// <summary>
     /// 自身のゲームオブジェクト

@@ -11,7 +11,7 @@ public class orca_unityads_manager : orca_ad_manager {
     /// <summary>
     /// シングルトン概念
     /// </summary>
-    private orca_unityads_manager sInstance;
+    private static orca_unityads_manager sInstance;
     
     /// <summary>
     /// 自身のゲームオブジェクト

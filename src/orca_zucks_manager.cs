@@ -7,7 +7,7 @@ public class orca_zucks_manager : orca_ad_manager {
     /// <summary>
     /// シングルトン概念
     /// </summary>
-    private orca_zucks_manager sInstance;
+    private static orca_zucks_manager sInstance;
 
     /// <summary>
     ///　現在の広告のステータスを管理
@@ -116,9 +116,10 @@ public class orca_zucks_manager : orca_ad_manager {
     /// バナー広告表示
     /// </summary>
     public override void ShowBanner() {
-        // The banner is made on the first ShowBanner, so HideBanner before that does nothing.
+        // The banner built in Init is taken on the first ShowBanner, so HideBanner before that does
+        // nothing.
         if (banner == null) {
-            banner = new ZucksAdNetworkBanner();
+            banner = ZucksBanner.GetComponent<ZucksAdNetworkBanner>();
         }
         banner.Show(rc, null);
     }

@@ -27,6 +27,29 @@ public class MapTests : GameTest
 		Until(() => !UITitle.IsExec());
 	}
 
+	// The picture a friend's card shows, as the card's movie has it.
+	static Texture Face()
+	{
+		LWF.UnityRenderer.TextureCache cache = LWF.UnityRenderer.ResourceCache.SharedInstance().textureCache;
+		string name = "window_11_2/UI/window_11_2/bitmap_icon_user_pic_2_l";
+		return cache.ContainsKey(name) ? cache[name].Entity().material.mainTexture : null;
+	}
+
+	[Fact]
+	public void AFriendsCardShowsThatFriendsFaceOrNone()
+	{
+		BootToMap();
+		PressUntil("window_8", "ins_btn_close", () => !IsOpen("UIWindow8"));
+		string picture = new Uri(System.IO.Path.Combine(AppContext.BaseDirectory, "Facebook", "picture.png")).AbsoluteUri;
+		UIWindow112.Create(new ServerData.Friend { facebook_id = "1", image_url = picture });
+		Until(() => Face() != null);
+		PressUntil("window_11_2", "ins_btn_close", () => !UIWindow112.IsExec());
+		// A friend with no picture after it: the card's own picture, not the friend before.
+		UIWindow112.Create(new ServerData.Friend { facebook_id = "2" });
+		Until(() => LWFObject.PressButton("UI/window_11_2/window_11_2", "ins_btn_close_rect"));
+		Assert.Null(Face());
+	}
+
 	[Fact]
 	public void TheMapShowsTheStagesBarriersAndAvatarAndADragScrollsItWithinItsBounds()
 	{

@@ -12,8 +12,9 @@ public class ServerTests : EngineTest
 		int port = FreePort();
 		mServer.Start(port);
 		LoadData();
-		HttpRequestManager.CreateInstance();
+		// The host is set before the manager is made, and holds.
 		HttpRequestManager.SetHostServer("127.0.0.1:" + port);
+		HttpRequestManager.CreateInstance();
 		ServerManager.CreateInstance();
 		PrefsMan.isLoginOK = false;
 		PrefsMan.snsMe.facebook_id = string.Empty;
@@ -130,8 +131,25 @@ public class ServerTests : EngineTest
 		Wait();
 		Assert.Contains("NoFacebookID", ServerManager.Instance.HttpErrorString);
 		Assert.False(ServerManager.Instance.HttpRequestIsSucceed());
+		// Logged in now: a save and a link after a failure still go out.
+		PrefsMan.stageData = "3:0:3";
+		PrefsMan.nextServerTime = DateTime.Now.AddMinutes(-1);
+		ServerManager.Instance.Save();
+		Wait();
+		Assert.Equal(string.Empty, PrefsMan.stageData);
+		ServerManager.Instance.SNSConnect();
+		Wait();
+		PrefsMan.snsMe.facebook_id = "fb-c";
+		ServerManager.Instance.SNSConnect();
+		Wait();
+		Assert.Equal(string.Empty, ServerManager.Instance.HttpErrorString);
 
 		mServer.Stop();
+		// A heart that does not reach the server can be sent again.
+		PrefsMan.snsFriends.Add(new ServerData.Friend { facebook_id = "fb-d" });
+		ServerManager.Instance.HeartSend("fb-d");
+		Wait();
+		Assert.True(MathUtil.IsOverCurrentSec(PrefsMan.snsFriends[0].recieveHeartDateTime, DataMan.GetF(EId.HeartSendLimitSec)));
 		PrefsMan.isLoginOK = false;
 		ServerManager.Instance.Login();
 		Wait();

@@ -22,6 +22,18 @@ public class UiLayerTests : EngineTest
 	}
 
 	[Fact]
+	public void TheHeartsPanelOpensWhenShownAsSoonAsItIsMade()
+	{
+		LoadData();
+		CreateCameras();
+		UIPartsLife.Create();
+		UIPartsLife.SetVisible(true, 5);
+		Assert.True(UIPartsLife.IsVisible());
+		EngineRunner.Run(30);
+		Assert.True(UIPartsLife.IsVisible());
+	}
+
+	[Fact]
 	public void TheBackKeyWithNoScreenOpenAsksToQuit()
 	{
 		LoadData();
