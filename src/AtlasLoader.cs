@@ -159,21 +159,23 @@ public class AtlasLoader
 	Dictionary<string, UVData > mUVHash;
   UVData[]  mUVArray;
 	Texture2D	 mTexture; // 画像について
+  bool mIsDownload; // mTextureがWWWから作られたもの
 
   public AtlasLoader()
   {
   }
 
   /// <summary>
-  /// DestroyImmediate with true also allows asset textures to be destroyed; the field is cleared so
-  /// a second call does nothing.
+  /// A downloaded texture is destroyed; one from the resources is a shared asset and is unloaded.
+  /// The field is cleared so a second call does nothing.
   /// </summary>
   public void Destroy()
   {
     if( mTexture != null )
     {
       // 即座に解放するように
-      Object.DestroyImmediate( mTexture, true );
+      if( mIsDownload ) Object.DestroyImmediate( mTexture );
+      else ResourceManager.UnloadAsset( mTexture );
       mTexture = null;
     }
   }
@@ -373,6 +375,7 @@ public class AtlasLoader
       }
       // Read whether or not the download finished within the time budget.
       mTexture = image_data.texture;
+      mIsDownload = true;
     }		
   }
 
@@ -383,7 +386,6 @@ public class AtlasLoader
   {
     // jsonファイルのデータを作成
     string	json_str = null;
-    // This overload only sets the texture and never fills the UV array or hash.
     D.DTLog( load_json_path );
     using( WWW map_json = 
       new WWW( load_json_path ) )
@@ -409,6 +411,8 @@ public class AtlasLoader
     if ( json_str != null )
     {
       JSONNode node = JSON.Parse( json_str );
+      mUVArray = UVData.CreateUVData( node[ "uv" ] );
+      mUVHash = UVData.CreateUVHash( mUVArray );
 
       // 画像を取得
       string dir_name = StringUtil.GetDirFileName( load_json_path );
@@ -432,6 +436,7 @@ public class AtlasLoader
           max_wait_time--;
         }
         mTexture = image_data.texture;
+        mIsDownload = true;
       }		
     }	
   }

@@ -39,6 +39,8 @@ public class BG : HasFiber
 
 	void OnDestroy()
 	{
+		if(renderer != null) Destroy(renderer.material);
+		if(mAtlas != null) mAtlas.Destroy();
 	}
 	
 	void Set(string texture_name)

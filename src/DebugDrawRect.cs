@@ -65,6 +65,14 @@ public class DebugDrawRect : MonoBehaviour
     {
         SetMesh();
     }
+
+    void OnDestroy()
+    {
+        if (m_meshRenderer != null) {
+            Destroy(m_meshRenderer.material);
+            Destroy(m_mesh);
+        }
+    }
     
     void SetMesh()
     {

@@ -186,8 +186,11 @@ public class GameResource  {
 				}
 				
 				// userTexture keeps its previous value on timeout or error.
-				if (timeOutCountDown >= 0 && string.IsNullOrEmpty(www.error))
+				// The texture it replaces is freed.
+				if (timeOutCountDown >= 0 && string.IsNullOrEmpty(www.error)) {
+					if (userTexture != null) Object.Destroy(userTexture);
 					userTexture = www.textureNonReadable;
+				}
 			}
 		}
 		

@@ -334,7 +334,7 @@ public class LWFObjectWrap : LWFObject {
                     break;
                 }
             }
-            button = movie.SearchButtonInstance(instanceNames[instanceNames.Length - 1], true);
+            button = movie != null ? movie.SearchButtonInstance(instanceNames[instanceNames.Length - 1], true) : null;
         } else {
             button = this.lwf.rootMovie.SearchButtonInstance(instanceName, true);
         }
@@ -871,9 +871,9 @@ public class LWFObjectWrap : LWFObject {
                 }
 
                 // An instance that holds focus always reads input, even behind another focused
-                // screen.
-                lwf.LocalUpdate(objTick, lwf.lwf.focus != null ? false : buttonMask);
-                if(lwf.lwf.focus != null) {
+                // screen. One whose movie failed to load has no LWF and no focus.
+                lwf.LocalUpdate(objTick, lwf.lwf != null && lwf.lwf.focus != null ? false : buttonMask);
+                if(lwf.lwf != null && lwf.lwf.focus != null) {
                     buttonMask = true;
                 }
                 buttonMask = ChildUpdate(lwf.m_childUpdate, objTick, buttonMask);

@@ -424,9 +424,12 @@ public class ResourceManager : MonoBehaviour {
 		if (IsExist())
 		{
 			int	count = 0;
-			// already_loading subtracts one per top name, while sVersion counts each split entry,
-			// so a skipped top name with several entries still leaves those entries in max.
-			int	max   = sVersion.Count - (already_loading != null ? already_loading.Length : 0);
+			// max counts the split entries of the top names that are not skipped.
+			int	max   = 0;
+			foreach( KeyValuePair<string, List<string>> pair in sLoadingSplit)
+			{
+				if (!IsExist(already_loading, pair.Key)) { max += pair.Value.Count; }
+			}
 			float now_progress = start_progress;
 
 			foreach( KeyValuePair<string, List<string>> pair in sLoadingSplit)
@@ -442,9 +445,7 @@ public class ResourceManager : MonoBehaviour {
 					{
 						// Progress for one bundle is scaled by 1/max of the span and offset from
 						// now_progress; e.g. span 0.5, max 10, bundle at 0.4 yields now_progress +
-						// 0.02. max counts every entry in sVersion minus the skipped top names, so
-						// if already_loading covers all of them max is zero or negative and the
-						// division is not finite.
+						// 0.02. Only entries counted in max get here, so max is at least 1.
 						yield return now_progress + (end_progress - start_progress) / max * (float)c.Current;
 					}
 					
@@ -554,8 +555,8 @@ public class ResourceManager : MonoBehaviour {
 	{
 		if (mAssetBundle.ContainsKey(bundle_name))
 		{
-			// Real names are built as "<top>_<id>"; only the first match is unloaded and the pair
-			// stays in the list with an unloaded bundle.
+			// Real names are built as "<top>_<id>"; only the first match is unloaded and taken out of
+			// the list, and the top name goes once no bundle is left under it.
 			string	real_name = bundle_name + "_" + id;
 			D.DTLog("Unload:" + real_name);
 			foreach( AssetBundlePair pair in mAssetBundle[bundle_name])
@@ -563,6 +564,8 @@ public class ResourceManager : MonoBehaviour {
 				if( pair.realTop == real_name)
 				{
 					pair.asset.Unload(true);
+					mAssetBundle[bundle_name].Remove(pair);
+					if (mAssetBundle[bundle_name].Count == 0) mAssetBundle.Remove(bundle_name);
 					break;
 				}
 			}

@@ -65,9 +65,9 @@ internal class StringAnimator
 	/// </summary>
 	public void AddStringImmidiate(string str){
 		AddString(str);
-		// Drains every queued line at once; a tick of one second always exceeds mMaxWaitSec, so
-		// each pass types at least one character.
-		while(mStringQueue.Count != 0){
+		// Drains every queued line and character at once; a tick of one second always exceeds
+		// mMaxWaitSec, so each pass types at least one character.
+		while(mStringQueue.Count != 0 || mCharQueue.Count != 0){
 			Update(1.0f);
 		}
 	}
@@ -139,15 +139,17 @@ internal class StringAnimator
 	public Control SyncNext(){
 		if(mCharQueue.Count > 0){
 			var ch = mCharQueue.Dequeue();
-			// '%' starts a two-character control code; a '%' at the very end of a line throws when
-			// the queue is empty.
+			// '%' starts a two-character control code; a '%' or a code at the very end of a line
+			// shows nothing.
 			if(ch == '%'){			
+				if(mCharQueue.Count == 0) return Control.None;
 				ch = mCharQueue.Dequeue();
 				switch(ch){
 				default:
 				// Any unknown code, and 'n', print the next character literally, so "%n%" shows a
 				// single '%'.
 				case 'n':
+					if(mCharQueue.Count == 0) return Control.None;
 					ch = mCharQueue.Dequeue();
 					mViewString[mViewStringLast] += ch.ToString();
 					return Control.None;
@@ -211,17 +213,21 @@ internal class StringAnimator
 		}
 	}
 	
+	// A JSON string of the text, its quotes and backslashes escaped.
+	private static string Quote(string str){
+		return new JSONData(str ?? string.Empty).ToString();
+	}
+
 	/// <summary>
-	/// Builds JSON by hand without escaping, so quotes or backslashes in the text make output that
-	/// Deserialize cannot read back.
+	/// Builds JSON by hand; each text is quoted and escaped, so Deserialize reads it back.
 	/// </summary>
 	public string Serialize(){
 		string s = "{";
 		// view.
 		s += "\"view\":[";
-		s += "\"" + mViewString[0] + "\"";
+		s += Quote(mViewString[0]);
 		for(int i = 1; i < mViewString.Length; i++){
-			s += ",\"" + mViewString[i] + "\"";
+			s += "," + Quote(mViewString[i]);
 		}
 		s += "],";
 		// viewLast.
@@ -230,9 +236,9 @@ internal class StringAnimator
 		char[] charqueue = mCharQueue.ToArray();
 		s += "\"charqueue\":[";
 		if(charqueue.Length > 0){
-			s += "\"" + charqueue[0] + "\"";
+			s += Quote(charqueue[0].ToString());
 			for(int i = 1; i < charqueue.Length; i++){
-				s += ",\"" + charqueue[i] + "\"";
+				s += "," + Quote(charqueue[i].ToString());
 			}
 		}
 		s += "],";
@@ -240,9 +246,9 @@ internal class StringAnimator
 		string[] stringqueue = mStringQueue.ToArray();
 		s += "\"stringqueue\":[";
 		if(stringqueue.Length > 0){
-			s += "\"" + stringqueue[0] + "\"";
+			s += Quote(stringqueue[0]);
 			for(int i = 1; i < stringqueue.Length; i++){
-				s += ",\"" + stringqueue[i] + "\"";
+				s += "," + Quote(stringqueue[i]);
 			}
 		}
 		s += "]";

@@ -109,14 +109,15 @@ public class TerrainLoader
 			GameObject repike= CreateOneGraphicLayer(gArry[i], mMeshMaterial[uvId],mTerrainAtlas[uvId].uvdata);
 			int c=0;
 			AABB aabb = new AABB();
+			// Only the first layer loaded feeds mTerrainAABB, so the bounds of every layer come
+			// from its extent, also when layers before it are filtered out.
+			bool is_first = mTerrainAABB.min.x > mTerrainAABB.max.x;
 			foreach(MeshFilter m in repike.GetComponentsInChildren<MeshFilter>())
 			{
 				Bounds b = m.mesh.bounds;
 				aabb.Add(b.max);
 				aabb.Add(b.min);
-				// Only layer 0 feeds mTerrainAABB, so the bounds of every layer come from the
-				// first layer's extent. If layer 0 is filtered out, the box stays empty.
-				if (i == 0) {
+				if (is_first) {
 					mTerrainAABB.Add(b.max);
 					mTerrainAABB.Add(b.min);
 				}
@@ -151,6 +152,7 @@ public class TerrainLoader
 		string  dir_name = StringUtil.GetDirFileName( load_json_path );
 		TextAsset json = ResourceManager.Load( load_json_path ) as TextAsset;
 		D.Assert((json!= null),"Cannot Load Json From Resource:"+ load_json_path);
+		if( json == null ) { mIsLoading = false; return; }
 		JSONNode node =JSON.Parse(json.text);
 		mNode = node;
 		bool is_ground = true;
@@ -220,6 +222,7 @@ public class TerrainLoader
 			json = (TextAsset)exec.Current;
 		}
 		D.Assert( json != null, "Cannot Load Json From Resource:" + load_json_path );
+		if( json == null ) { mIsLoading = false; yield break; }
 		
 		JSONNode node = JSON.Parse( json.text );
 		mNode = node;
@@ -303,7 +306,7 @@ public class TerrainLoader
 					max_wait_time -= 1f;
 				}
 				D.Assert( string.IsNullOrEmpty(map_json.error), "loadError:" + load_json_path );
-				json_str = map_json.text;
+				json_str = map_json.isDone ? map_json.text : null;
 			}
 		}
 
@@ -356,7 +359,7 @@ public class TerrainLoader
 						}
 						max_wait_time -= 1f;
 					}
-					mFilterMaterial.mainTexture = (Texture)image_data.texture;
+					if( image_data.isDone ) mFilterMaterial.mainTexture = (Texture)image_data.texture;
 					mFilterMaterial.mainTextureOffset = new Vector2( 0, 0 );
 					mFilterMaterial.mainTextureScale = new Vector2( 1, 1 );
 				}

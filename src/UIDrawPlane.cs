@@ -66,6 +66,14 @@ public class UIDrawPlane : MonoBehaviour
         m_meshRenderer.material.color = c;
     }
     
+    void OnDestroy()
+    {
+        if (m_meshRenderer != null) {
+            Destroy(m_meshRenderer.material);
+            Destroy(GetComponent<MeshFilter>().mesh);
+        }
+    }
+
     void Start()
     {
         if (sm_texture == null) {

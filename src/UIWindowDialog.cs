@@ -82,14 +82,13 @@ public class UIWindowDialog : UIHasBack
 	}
 
 	/// <summary>
-	/// Runs inside AddComponent, before Set, so sGameObject is assigned even for CreateLocal.
-	/// Creating a local dialog therefore replaces the shared handle.
+	/// Runs inside AddComponent, before Set; the shared handle is Create's to set, so a local
+	/// dialog leaves it alone.
 	/// </summary>
 	private void Awake ()
 	{
 		UIHasBackList.Add (this);
 		LWFObjectWrap.PushButtonSleepAllLWF ();
-		sGameObject = gameObject;
 	}
 
 	private void Set (string lwf_path, string message, int layer_id = 9)
@@ -101,13 +100,14 @@ public class UIWindowDialog : UIHasBack
 	}
 
 	/// <summary>
-	/// Clears the handle, so IsExec and the ExecWin loops end on the frame the object is destroyed.
+	/// Clears the handle when this is the shared dialog, so IsExec and the ExecWin loops end on the
+	/// frame the object is destroyed.
 	/// </summary>
 	private void OnDestroy()
 	{
 		LWFObjectWrap.PopButtonSleepAllLWF ();
 		LWFObjectWrap.Remove(mLwf);
-		sGameObject = null;
+		if (sGameObject == gameObject) sGameObject = null;
 	}
 	
 	private enum State
@@ -146,7 +146,7 @@ public class UIWindowDialog : UIHasBack
 		{
 			yield return null;
 		}
-		DestroyAll();
+		Destroy(gameObject);
 	}
 	
 	private void Update()

@@ -272,6 +272,12 @@ public class MapTests : GameTest
 		BootToMap();
 		Until(() => IsOpen("UIWindow8"));
 		Until(() => { Back(); return !IsOpen("UIWindow8"); });
+		// A dialog over another: the back key closes the newest, and only it.
+		UIWindowDialog.CreateWin("shared");
+		GameObject local = UIWindowDialog.CreateWinLocal("local");
+		Until(() => { Back(); return local == null; });
+		Assert.True(UIWindowDialog.IsExec());
+		Until(() => { Back(); return !UIWindowDialog.IsExec(); });
 		Back();
 		Until(() => NativeDialogObject.Answer(0));
 		Until(() => EngineRunner.isQuitRequested);

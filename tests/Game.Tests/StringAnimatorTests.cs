@@ -35,26 +35,37 @@ public class StringAnimatorTests
 		text.Update(0.06f);
 		text.Update(0.06f);
 		Assert.Equal("abcd%", text.GetView());
+
+		// A code with nothing after it at the end of a line shows nothing.
+		text.AddString("e%\\nf%n");
+		text.Update(1f);
+		text.Update(1f);
+		Assert.Equal("f", text.GetView());
+		// Shown at once: the whole of a long last line.
+		text.AddStringImmidiate("abcdefghijklmnopqrstuvwxyz");
+		Assert.Equal("abcdefghijklmnopqrstuvwxyz", text.GetView());
 	}
 
 	[Fact]
 	public void SerializedStateCarriesOnTypingTheSame()
 	{
 		StringAnimator text = new StringAnimator(2);
-		text.AddString("ab\\ncd\\nef");
-		text.Update(0.06f);
-		text.Update(0.06f);
-		text.Update(0.06f);
+		// A quote and a backslash in the text read back.
+		text.AddString("ab\\nc\"d\\\\nef");
+		for (int i = 0; i < 4; i++)
+		{
+			text.Update(0.06f);
+		}
 
 		StringAnimator copy = new StringAnimator(2);
 		copy.Deserialize(text.Serialize());
 		Assert.Equal(text.GetView(), copy.GetView());
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			text.Update(0.06f);
 			copy.Update(0.06f);
 			Assert.Equal(text.GetView(), copy.GetView());
 		}
-		Assert.Equal("cd\nef", copy.GetView());
+		Assert.Equal("c\"d\\\nef", copy.GetView());
 	}
 }

@@ -24,9 +24,12 @@ public class TerrainAtlasTests : EngineTest
 		Assert.Equal(0, terrain.GetContainsId("rock"));
 		Assert.True(terrain.ContainsAtlas("field"));
 
+		// The chips' texture is an asset that others share: it is unloaded, not destroyed.
+		Texture2D chips = (Texture2D)Resources.Load("map/map_chip");
 		terrain.DestroyTerrain();
 		EngineRunner.Frame();
 		Assert.True(top == null);
+		Assert.True(chips != null);
 	}
 
 	[Fact]
@@ -39,6 +42,12 @@ public class TerrainAtlasTests : EngineTest
 		Assert.Equal(new Vector2(5 * 0.125f, 0f), frame.uv);
 		Assert.Equal(new Vector2(64f, 64f), frame.pixel);
 		Assert.Null(atlas.GetUV("no_such"));
+		AtlasLoader web = new AtlasLoader();
+		IEnumerator download = web.LoadFromWWW(new System.Uri(System.IO.Path.Combine(Resources.rootPath, "laser/laser.json")).AbsoluteUri);
+		while (download.MoveNext())
+		{
+		}
+		Assert.Equal(frame.uv, web.GetUV("laser_frame").uv);
 		UVData top = UVData.CreateClipAnchorTop(frame, 0.5f);
 		Assert.Equal(0.0625f, top.uv.y, 5);
 		Assert.Equal(32f, top.pixel.y);
