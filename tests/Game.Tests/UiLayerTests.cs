@@ -40,10 +40,12 @@ public class UiLayerTests : EngineTest
 		CreateCameras();
 		InputMan.CreateInstance();
 		UIHasBackList.Create();
-		// A window that has been closed no longer takes the back key.
+		// Windows that have been closed no longer take the back key.
 		UIWindowDialog.CreateWin("message");
+		GameObject local = UIWindowDialog.CreateWinLocal("local");
 		EngineRunner.Frame();
 		Object.Destroy(UIWindowDialog.Instance.gameObject);
+		Object.Destroy(local);
 		EngineRunner.Frame();
 		Input.SetKey("escape", true);
 		EngineRunner.Frame();
