@@ -3183,7 +3183,11 @@ public class GameEngine
 			}
 			if(terrainObj[id] != null)
 			{
-				terrainObj[id].renderer.enabled = false;
+				// A spike rock's model holds its renderers below its root.
+				foreach(Renderer r in terrainObj[id].GetComponentsInChildren<Renderer>())
+				{
+					r.enabled = false;
+				}
 			}
 			
 			RecordNowData();

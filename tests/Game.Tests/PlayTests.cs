@@ -180,8 +180,9 @@ public class PlayTests : GameTest
 		GameEngine.Field f = EnterStage(1);
 		PressUntil("main_2", "ins_btn_item_4", UIWindow3.IsExec);
 		PressUntil("window_3_4", "ins_btn_item_use", UIWindow2.IsExec);
-		Until(() => { TapCell(2, 2); return !UIMain2.IsExecItem(); });
-		Assert.Equal(FieldObject.Empty, f.terrain[f.ConvId(2, 2)]);
+		// A spike rock's view is a model, with no renderer at its root.
+		Until(() => { TapCell(3, 3); return !UIMain2.IsExecItem(); });
+		Assert.Equal(FieldObject.Empty, f.terrain[f.ConvId(3, 3)]);
 		Assert.Equal(0, PrefsMan.itemRemoveTerrain1Num);
 	}
 
