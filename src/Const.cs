@@ -250,7 +250,7 @@ public static class Const
 		return max_hp * 2;
 	}
 	
-	public static void SetObjectLayer(GameObject now, Int32 layer_id = (Int32)Const.cGUILayer)
+	public static void SetObjectLayer(GameObject now, Int32 layer_id = Const.cGUILayer)
 	{
 		now.layer = layer_id;
 		int childCount = now.transform.childCount;

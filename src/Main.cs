@@ -96,7 +96,7 @@ public class Main : HasFiber {
         //release phase
         bool isLocalResourceRequired = false;
         //bundle
-        ResourceManager.Setup("Puzzle", "http://www.example.com/CDN",  isLocalResourceRequired);
+        ResourceManager.Setup(Const.cResourceName, Const.cCDNURL,  isLocalResourceRequired);
         
         //カメラの調整もこっち
         Camera cam = Const.guiCamera;
@@ -104,13 +104,13 @@ public class Main : HasFiber {
         if ((float)Screen.width / (float)Screen.height <= 0.6672227f) {
             // Example: 720x1280 gives 0.5625, at or below the threshold, so the cameras fit width;
             // 1536x2048 gives 0.75 and fits height. All three cameras use the same fit.
-            LWFObjectWrap.FitForScreenWidth(cam, 640f, 1136f);
-            LWFObjectWrap.FitForScreenWidth(Const.guiUpperCamera, 640f, 1136f);
-            LWFObjectWrap.FitForScreenWidth(Const.guiTopCamera, 640f, 1136f);
+            LWFObjectWrap.FitForScreenWidth(cam, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
+            LWFObjectWrap.FitForScreenWidth(Const.guiUpperCamera, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
+            LWFObjectWrap.FitForScreenWidth(Const.guiTopCamera, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
         } else {
-            LWFObjectWrap.FitForScreenHeight(cam, 640f, 1136f);
-            LWFObjectWrap.FitForScreenHeight(Const.guiUpperCamera, 640f, 1136f);
-            LWFObjectWrap.FitForScreenHeight(Const.guiTopCamera, 640f, 1136f);
+            LWFObjectWrap.FitForScreenHeight(cam, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
+            LWFObjectWrap.FitForScreenHeight(Const.guiUpperCamera, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
+            LWFObjectWrap.FitForScreenHeight(Const.guiTopCamera, Const.cLWF_SCREEN_WIDTH, Const.cLWF_SCREEN_HEIGHT);
         }
 
         InsertFadeManager.CreateInstance().transform.parent = transform;

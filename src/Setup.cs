@@ -12,10 +12,10 @@ public class Setup : ModeBase {
 
 		//	コンフィグファイルの読み込み
 		DataMan.SetDebugOn(true);
-		TextAsset param_file = ResourceManager.Load("Params/param.csv") as TextAsset;
+		TextAsset param_file = ResourceManager.Load(Const.cPARAM_CSV) as TextAsset;
 		DataMan.Parse(param_file.text);
 
-		TextAsset str_ini = ResourceManager.Load("Params/string.ini") as TextAsset;
+		TextAsset str_ini = ResourceManager.Load(Const.cSTRING_INI) as TextAsset;
 		DataMan.ParseStrIni(str_ini.text);
 
 		Const.SetFitScreen(Const.mainCameraObject, true, DataMan.GetF(EId.InGameFieldWidth, 0));

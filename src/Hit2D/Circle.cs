@@ -122,12 +122,12 @@ namespace Hit2D
 
             // One slice angle in radians: 360 / split_num degrees times the degree-to-radian
             // factor. With 8 slices each is 45 degrees, about 0.785.
-            float split_size = 1.0f / ((float)split_num) * 360.0f * 0.017453292f;
+            float split_size = 1.0f / split_num * 360.0f * UnityEngine.Mathf.Deg2Rad;
             UnityEngine.Vector3 center_vec = new UnityEngine.Vector3(this.center.x, this.center.y, 0.0f);
 
             for (int i = 0; i < split_num; i++)
             {
-                float t = (((float)i) / ((float)split_num)) * 360.0f * 0.017453292f;
+                float t = (((float)i) / ((float)split_num)) * 360.0f * UnityEngine.Mathf.Deg2Rad;
 
                 // Vertices are local to the centre, with the object moved to the centre below; the
                 // winding is reversed so the face points the same way as the box meshes.
