@@ -241,7 +241,7 @@ public class Character : HasFiber
 
 			if(mTargetRate==0.0f)
 			{
-				if(MathUtil.IsEqualF(mNowRate, 0.0f, 0.0001f))
+				if(MathUtil.IsEqualF(mNowRate, 0.0f, MathUtil.cEPS))
 				{
 					mNowRate = 0.0f;
 				}
@@ -288,7 +288,7 @@ public class Character : HasFiber
 
 		// A new destination restarts the lerp from the start cell; a positive rate then overrides
 		// that restart.
-		if((mNextPos - next).sqrMagnitude > 0.0001f)
+		if((mNextPos - next).sqrMagnitude > MathUtil.cEPS)
 		{
 			mNowRate = 0;
 		}

@@ -29,7 +29,7 @@ public class DamageMoveSin
 	{
 		// Hits at or below 0.0001 are ignored so the division by max_impact below never divides by
 		// zero.
-		if( max_impact > 0.0001f )
+		if( max_impact > MathUtil.cEPS )
 		{
 			mAccelDumpSpeed.SetTime( 0.0f );
 

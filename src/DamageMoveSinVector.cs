@@ -34,7 +34,7 @@ public class DamageMoveSinVector
 		Vector3 nvec	= pos;
 		// A near-zero vector is replaced by the X axis so Normalize always yields a unit
 		// direction.
-		if ( nvec.sqrMagnitude < 0.0001f ) 
+		if ( nvec.sqrMagnitude < MathUtil.cEPS ) 
 		{
 			nvec = Vector3.right;
 		}

@@ -78,7 +78,7 @@ public class FireEff : HasFiber
 		);
 
 		// A fixed depth chosen so the effect draws at a set distance instead of at the row's z.
-		pos.z = 999499.0f;
+		pos.z = Const.cNORMAL_CHARA_OFFSET_Z;
 
 		GameObject obj = new GameObject("FireEff"); 
 		obj.AddComponent<FireEff>().ApplyMesh(0, true);

@@ -206,18 +206,18 @@ public class GameEngine
 		{
 			// The slot count comes from the EMem enum length, so adding a field to EMem resizes
 			// storage automatically. When Field.isSimulation is set, the storage is not shuffled.
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			enemyId = null;
 			charaId = null;
 		}
 		public Actor(string serialize)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			Deserialize(serialize);
 		}
 		public Actor(Params.Enemy enemy, int x = -1, int y = -1)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			
 			enemyId = enemy.id;
 			charaId = null;
@@ -231,7 +231,7 @@ public class GameEngine
 		}
 		public Actor(Params.Character chara, int x = -1, int y = -1)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			
 			enemyId = null;
 			charaId = chara.id;
@@ -245,7 +245,7 @@ public class GameEngine
 		}
 		public Actor(Actor actor)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			
 			enemyId = actor.enemyId;
 			charaId = actor.charaId;
@@ -285,7 +285,7 @@ public class GameEngine
 		}
 		public override bool IsValid()
 		{
-			return mMemShuffle.IsValid((int)System.Enum.GetNames(typeof(EMem)).Length);
+			return mMemShuffle.IsValid(System.Enum.GetNames(typeof(EMem)).Length);
 		}
 
 		public void SetAnim(Character.Anim anim)
@@ -501,7 +501,7 @@ public class GameEngine
 		{
 			public FireMountain(int terrain_id, int shot_dir, int turn_max, int turn_left)
 			{
-				InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+				InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 				terrainId = terrain_id;
 				shotDir = shot_dir;
 				turnMax = turn_max;
@@ -510,7 +510,7 @@ public class GameEngine
 			
 			public FireMountain(JSONNode node)
 			{
-				InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+				InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 				
 				terrainId = node["id"].AsInt;
 				shotDir = node["shotDir"].AsInt;
@@ -520,7 +520,7 @@ public class GameEngine
 			
 			public FireMountain(FireMountain mt)
 			{
-				InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+				InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 				
 				terrainId = mt.terrainId;
 				shotDir = mt.shotDir;
@@ -530,7 +530,7 @@ public class GameEngine
 			
 			public FireMountain(string str)
 			{
-				InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+				InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 				Deserialize(str);
 			}
 			
@@ -629,7 +629,7 @@ public class GameEngine
 		/// </summary>
 		public Field(Field field)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			
 			mUID = field.mUID;
 			
@@ -699,7 +699,7 @@ public class GameEngine
 		
 		public Field(TerrainLoader terrain_loader, int stage_id)
 		{
-			InitMemShuffle((int)System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
+			InitMemShuffle(System.Enum.GetNames(typeof(EMem)).Length, GameEngine.isNoShuffle);
 			
 			Init(terrain_loader, stage_id);
 		}
@@ -725,9 +725,9 @@ public class GameEngine
 		/// </summary>
 		public void SetEnemyUp()
 		{
-			enemyTop.transform.position = new Vector3(0, 0, 998699);
-			terrainObjTop.transform.position = new Vector3(0, 0, 999599);
-			playerTop.transform.position = new Vector3(0, 0, 999499);
+			enemyTop.transform.position = new Vector3(0, 0, Const.cINSERT_FADE_CHARA_OFFSET_Z);
+			terrainObjTop.transform.position = new Vector3(0, 0, Const.cNORMAL_TERRAIN_OFFSET_Z);
+			playerTop.transform.position = new Vector3(0, 0, Const.cNORMAL_CHARA_OFFSET_Z);
 			for(int i = 0;i < smokeObj.Length;i ++)
 			{
 				if(smokeObj[i] != null)
@@ -735,13 +735,13 @@ public class GameEngine
 					if(enemy[i] != null)
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 998599;
+						pos.z = Const.cFADE_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 					else
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 999299;
+						pos.z = Const.cNORMAL_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 				}
@@ -749,9 +749,9 @@ public class GameEngine
 		}
 		public void SetPlayerUp()
 		{
-			enemyTop.transform.position = new Vector3(0, 0, 999499);
-			terrainObjTop.transform.position = new Vector3(0, 0, 999599);
-			playerTop.transform.position = new Vector3(0, 0, 998699);
+			enemyTop.transform.position = new Vector3(0, 0, Const.cNORMAL_CHARA_OFFSET_Z);
+			terrainObjTop.transform.position = new Vector3(0, 0, Const.cNORMAL_TERRAIN_OFFSET_Z);
+			playerTop.transform.position = new Vector3(0, 0, Const.cINSERT_FADE_CHARA_OFFSET_Z);
 			for(int i = 0;i < smokeObj.Length;i ++)
 			{
 				if(smokeObj[i] != null)
@@ -759,13 +759,13 @@ public class GameEngine
 					if(player[i] != null)
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 998599;
+						pos.z = Const.cFADE_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 					else
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 999299;
+						pos.z = Const.cNORMAL_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 				}
@@ -773,9 +773,9 @@ public class GameEngine
 		}
 		public void SetObjectUp()
 		{
-			enemyTop.transform.position = new Vector3(0, 0, 999499);
-			terrainObjTop.transform.position = new Vector3(0, 0, 998699);
-			playerTop.transform.position = new Vector3(0, 0, 999499);
+			enemyTop.transform.position = new Vector3(0, 0, Const.cNORMAL_CHARA_OFFSET_Z);
+			terrainObjTop.transform.position = new Vector3(0, 0, Const.cINSERT_FADE_CHARA_OFFSET_Z);
+			playerTop.transform.position = new Vector3(0, 0, Const.cNORMAL_CHARA_OFFSET_Z);
 			for(int i = 0;i < smokeObj.Length;i ++)
 			{
 				if(smokeObj[i] != null)
@@ -783,13 +783,13 @@ public class GameEngine
 					if(terrainObj[i] != null)
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 998599;
+						pos.z = Const.cFADE_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 					else
 					{
 						Vector3 pos = smokeObj[i].transform.position;
-						pos.z = 999299;
+						pos.z = Const.cNORMAL_SMOKE_OFFSET_Z;
 						smokeObj[i].transform.position = pos;
 					}
 				}
@@ -797,15 +797,15 @@ public class GameEngine
 		}
 		public void ResetUp()
 		{
-			enemyTop.transform.position = new Vector3(0, 0, 999499);
-			terrainObjTop.transform.position = new Vector3(0, 0, 999599);
-			playerTop.transform.position = new Vector3(0, 0, 999399);
+			enemyTop.transform.position = new Vector3(0, 0, Const.cNORMAL_CHARA_OFFSET_Z);
+			terrainObjTop.transform.position = new Vector3(0, 0, Const.cNORMAL_TERRAIN_OFFSET_Z);
+			playerTop.transform.position = new Vector3(0, 0, Const.cNORMAL_PLAYER_CHARA_OFFSET_Z);
 			for(int i = 0;i < smokeObj.Length;i ++)
 			{
 				if(smokeObj[i] != null)
 				{
 					Vector3 pos = smokeObj[i].transform.position;
-					pos.z = 999299;
+					pos.z = Const.cNORMAL_SMOKE_OFFSET_Z;
 					smokeObj[i].transform.position = pos;
 				}
 			}
@@ -876,7 +876,7 @@ public class GameEngine
 			stamina = maxStamina;
 			
 			bool is_first_graphic_layer = true;
-			JSONArray uv_array = ((JSONArray)terrain_data_node["uv"].AsArray)[0]["uv"].AsArray;
+			JSONArray uv_array = terrain_data_node["uv"].AsArray[0]["uv"].AsArray;
 			foreach(JSONNode g_node in terrain_data_node["graphic_layer"].AsArray)
 			{
 				// Only the first graphic layer sets the board size and allocates the arrays; later
@@ -1005,7 +1005,7 @@ public class GameEngine
 							GameObject obj_bush = PlaceObject.Create(atlas_bush, uv_data_bush, Character.ConvCenterPosFromId(terrainLoader, ix, iy, true));
 							obj_bush.transform.parent = smokeObjTop.transform;
 							Vector3 pos = obj_bush.transform.position;
-							pos.z = 999299;
+							pos.z = Const.cNORMAL_SMOKE_OFFSET_Z;
 							obj_bush.transform.position = pos;
 							smokeObj[ConvId(ix, iy)] = obj_bush;
 							break;

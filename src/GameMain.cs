@@ -702,7 +702,7 @@ public class GameMain : ModeBase
 		GameObject bg = BG.Create("BG/bg");
 		bg.transform.parent = this.transform;
 		// The large Z keeps the background behind the terrain, which sits at 999798.
-		bg.transform.position = new Vector3( 0, DataMan.GetF( EId.InGameFieldBGBottomOffsetY ), 999799.0f );
+		bg.transform.position = new Vector3( 0, DataMan.GetF( EId.InGameFieldBGBottomOffsetY ), Const.cBaseStageBGOffsetZ );
 		
 		TerrainLoader terrain = new TerrainLoader();
 		
@@ -724,14 +724,14 @@ public class GameMain : ModeBase
 
 		float field_size = DataMan.GetF(EId.InGameFieldWidth);
 		float screen_pixel_height = 0.0f;
-		const float NORMAL_ASPECT = 640f / 1136f;
+		const float NORMAL_ASPECT = Const.cLWF_SCREEN_WIDTH / Const.cLWF_SCREEN_HEIGHT;
 		float aspect = (float)Screen.width / (float)Screen.height;
 		// Aspects at or below this threshold are treated as tall screens: the field width alone
 		// fits the camera, and the pixel height grows past 1136 (640/0.5 gives 1280).
 		if( aspect <= 0.6672227f )
 		{
 			Const.SetFitScreen(Const.mainCameraObject, true, field_size, 1000000, 0.1f );		
-			screen_pixel_height = 640f / aspect;
+			screen_pixel_height = Const.cLWF_SCREEN_WIDTH / aspect;
 		}
 		else
 		{
@@ -739,7 +739,7 @@ public class GameMain : ModeBase
 			// the field keeps its on-screen size; pixel height stays 1136.
 			float scale = aspect / NORMAL_ASPECT;
 			Const.SetFitScreen(Const.mainCameraObject, true, field_size * scale, 1000000, 0.1f );	
-			screen_pixel_height = 1136f;
+			screen_pixel_height = Const.cLWF_SCREEN_HEIGHT;
 		}
 		
 		//カメラの上下を求める;

@@ -84,8 +84,8 @@ public class Laser : HasFiber
       uvs[0] = uv_time.uv + new Vector2( 0.0f, uv_time.uvsize.y );
       uvs[1] = uv_time.uv + new Vector2( 0.0f, 0.0f );
       for ( int n = 1; n <= div; ++n ) {
-        float rate = timer_rate * (float)n / div;
-        float angle_rate = timer_rate * (float)n / div * 360.0f;
+        float rate = timer_rate * n / div;
+        float angle_rate = timer_rate * n / div * 360.0f;
         quat = Quaternion.Euler( 0.0f, 0.0f, angle - angle_rate );
         poses[n*2+0] = quat * high_pos + offs;
         poses[n*2+1] = quat * low_pos + offs;
@@ -201,16 +201,16 @@ public class Laser : HasFiber
   public static GameObject Create( TerrainLoader terrain, int ten_key_dir, int ix, int iy )
   {
     Vector3 pos = Character.ConvCenterPosFromId( terrain, ix, iy, true );
-    pos.z = 999499.0f;
+    pos.z = Const.cNORMAL_CHARA_OFFSET_Z;
 
     GameObject obj = new GameObject("Laser");
 
     Laser.Dir dir = Laser.Dir.Up;
     switch( ten_key_dir ) {
-    case 8: dir = Laser.Dir.Up; break;
-    case 4: dir = Laser.Dir.Left; break;
-    case 6: dir = Laser.Dir.Right; break;
-    case 2: dir = Laser.Dir.Down; break;
+    case Const.MoveDir_Up: dir = Laser.Dir.Up; break;
+    case Const.MoveDir_Left: dir = Laser.Dir.Left; break;
+    case Const.MoveDir_Right: dir = Laser.Dir.Right; break;
+    case Const.MoveDir_Down: dir = Laser.Dir.Down; break;
     default:
       D.Assert(false, "TenKeyDir["+ten_key_dir+"] is not allow dir");
       break;

@@ -107,9 +107,9 @@ public class TieBattle : HasFiber
 			{
 				// Z is pinned to one fixed depth so the actors draw at a constant depth, whatever
 				// the lerp from the start position gives.
-				Vector3 target_pos = new Vector3(mBack.GetCenterPosX() + offset_from_center_bar, cBarCenterOffsetY + cCharaPosOffsetY, 996699f);
+				Vector3 target_pos = new Vector3(mBack.GetCenterPosX() + offset_from_center_bar, cBarCenterOffsetY + cCharaPosOffsetY, Const.cSLOT_CHARA_OFFSET_Z);
 				Vector3 pos = Vector3.Lerp(mStartPos, target_pos, mLerpActorRate);
-				pos.z = 996699f;
+				pos.z = Const.cSLOT_CHARA_OFFSET_Z;
 				actor.viewObject.transform.position = pos;
 			}
 
@@ -459,7 +459,7 @@ public class TieBattle : HasFiber
 		if(sGameObject == null)
 		{
 			sGameObject = new GameObject("TieBattle");
-			sGameObject.transform.position = new Vector3(0f, 0f, 997699f);
+			sGameObject.transform.position = new Vector3(0f, 0f, Const.cSLOT_BASE_OFFSET_Z);
 			sGameObject.AddComponent<TieBattle>().Set(player, enemy, tie_win_rate);
 		}
 		

@@ -43,7 +43,7 @@ public class TieBattleBack : HasFiber
 			mCenterPosX = (left_top.x + center_offset);
 			// The player frame is clipped from the right edge so only the width up to the center
 			// shows.
-			float visible_rate = center_offset / (float)frame.pixel.x;
+			float visible_rate = center_offset / frame.pixel.x;
 			frame = UVData.CreateClipAnchorRight(frame, visible_rate);
 			if(center_offset > 0)
 			{
@@ -58,7 +58,7 @@ public class TieBattleBack : HasFiber
 			float enemy_center_offset = base_width * (1f - center_rate);
 			if(enemy_center_offset > 0)
 			{
-				float visible_rate = enemy_center_offset/(float)enemy_bar.pixel.x;
+				float visible_rate = enemy_center_offset/enemy_bar.pixel.x;
 				enemy_bar = UVData.CreateClipAnchorLeft(enemy_bar, visible_rate);
 				// The enemy part starts at the clipped player width, overlapping by 2 pixels so no
 				// seam shows.

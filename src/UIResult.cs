@@ -53,7 +53,7 @@ public class UIResult : UIHasBack {
         }
         if (type == LWFObjectWrap.ButtonCallbackType.RELEASE_PLAYEND) {
             // Presses before ResultEnd are ignored, so the item sequence cannot be cut short.
-            if ((int)GetStateId() == (int)State.ResultEnd) {
+            if (GetStateId() == (int)State.ResultEnd) {
                 switch (instanceName) {
                 case cBtnClose:
                     sButtonGoto = ButtonGoto.Close;
@@ -71,7 +71,7 @@ public class UIResult : UIHasBack {
 
     public override void CallBack() {
         // The back action counts as Close, but only once the result sequence has finished.
-        if ((int)GetStateId() == (int)State.ResultEnd) {
+        if (GetStateId() == (int)State.ResultEnd) {
             sButtonGoto = ButtonGoto.Close;
         }
     }
