@@ -77,7 +77,7 @@ public class ItemIcon : HasFiber
     CreateItemMesh();
     
     SetExec( 0, ExecMove() );
-    Const.SetObjectLayer( gameObject, 5 );
+    Const.SetObjectLayer( gameObject, Const.cGUILayer );
   }
 
   void SetImmidiate( Item item, int end_pos_id )
@@ -91,7 +91,7 @@ public class ItemIcon : HasFiber
     CreateItemMesh();
     
     SetExec( 0, ExecMoveOnlyAlpha() );
-    Const.SetObjectLayer( gameObject, 5 );
+    Const.SetObjectLayer( gameObject, Const.cGUILayer );
   }
   
   /// <summary>
@@ -107,26 +107,26 @@ public class ItemIcon : HasFiber
     CreateItemMesh();
     
     SetAlpha( 0.0f );
-    Const.SetObjectLayer( gameObject, 9 );
+    Const.SetObjectLayer( gameObject, Const.cGUIUpperLayer );
   }
   
   public void SetFadeOut()
   {
     SetExec( 0, ExecFadeOut() );
-    Const.SetObjectLayer( gameObject, 5 );
+    Const.SetObjectLayer( gameObject, Const.cGUILayer );
   }
 
   public void SetMoveToSlowHigh( UnityEngine.Vector3 pos, float move_sec = 1.0f )
   {
     SoundMan.Play( SndId.SE_item_fly );
     SetExec( 0, ExecMoveToSlowHigh(pos, move_sec) );
-    Const.SetObjectLayer( gameObject, 10 );
+    Const.SetObjectLayer( gameObject, Const.cGUITopLayer );
   }
 
   public void SetMoveToHighSlow( UnityEngine.Vector3 pos, float move_sec = 1.0f )
   {
     SetExec( 0, ExecMoveToHighSlow(pos, move_sec) );
-    Const.SetObjectLayer( gameObject, 9 );
+    Const.SetObjectLayer( gameObject, Const.cGUIUpperLayer );
   }
   
   IEnumerator ExecMoveToSlowHigh( UnityEngine.Vector3 pos, float move_sec )
@@ -191,7 +191,7 @@ public class ItemIcon : HasFiber
     offsy_param.AddHermite( 0.4f, 1.0f, 1.0f, 0.0f, 1.0f, 0.0f );
 
     GameObject effect = ModelEffect.CreateEffect("effect/eff04", transform.position);
-    Const.SetObjectLayer( effect, 5 );
+    Const.SetObjectLayer( effect, Const.cGUILayer );
     
     // Captured before the loop so each frame's offset is measured from the spawn point and does
     // not pile up.
