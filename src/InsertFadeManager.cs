@@ -39,10 +39,10 @@ public class InsertFadeManager : MonoBehaviour
     mMeshFilter = this.GetComponent<MeshFilter>();
     mMeshColor = new Color32(0, 0, 0, 0);
 
-    gameObject.layer = 5;
+    gameObject.layer = Const.cGUILayer;
     
     // 1280 x 2272 の大きさで奥に配置
-    this.gameObject.transform.position = new Vector3( 0.0f, 0.0f, 999199.0f );
+    this.gameObject.transform.position = new Vector3( 0.0f, 0.0f, Const.cINSERT_FADE_OFFSET_Z );
     this.gameObject.transform.localScale = new Vector3( 1280.0f, 2272.0f );
 
     // An 8x8 solid texture; only its color matters, and it is repainted white or black on each
@@ -60,7 +60,7 @@ public class InsertFadeManager : MonoBehaviour
     SetMaterialColor();
     
     // The layer is changed to 0 right after being set to 5, so 0 is the one that holds.
-    Const.SetObjectLayer( this.gameObject, 0 );
+    Const.SetObjectLayer( this.gameObject, Const.cDefaultLayer );
   }
 
   public static void SetLayer(int layer_id)
@@ -91,7 +91,7 @@ public class InsertFadeManager : MonoBehaviour
     SetFadeIn(0.0f);
   }
 
-  public static void SetFadeIn( float sec = 0.1f )
+  public static void SetFadeIn( float sec = Const.cFADE_DEFAULT_SEC )
   {
     if ( Instance ) {
       Instance.SetFadeIn_(sec);
@@ -103,14 +103,14 @@ public class InsertFadeManager : MonoBehaviour
     SetFadeOut(0.0f);
   }
   
-  public static void SetFadeOut( float sec = 0.1f )
+  public static void SetFadeOut( float sec = Const.cFADE_DEFAULT_SEC )
   {
     if ( Instance ) {
       Instance.SetFadeOutWhite_(sec);
     }
   }
 
-  public static void SetFadeOutBlack( float sec = 0.1f )
+  public static void SetFadeOutBlack( float sec = Const.cFADE_DEFAULT_SEC )
   {
     if ( Instance ) {
       Instance.SetFadeOutBlack_(sec);
@@ -285,7 +285,7 @@ public class InsertFadeManager : MonoBehaviour
         if ( mAlpha.IsEnd() ) {
           // This value is overwritten by SetMaterialColor just below, so the alpha shown still
           // follows mAlpha.
-          mMeshColor.a = (byte)255;
+          mMeshColor.a = 255;
           mState = EState.FadeEnd;
         }
 
@@ -294,7 +294,7 @@ public class InsertFadeManager : MonoBehaviour
       case EState.FadeEnd: break;
       case EState.FadeIn:
         if ( mAlpha.IsEnd() ) {
-          mMeshColor.a = (byte)0;
+          mMeshColor.a = 0;
           mState = EState.NoFade;
         }
 

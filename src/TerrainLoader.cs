@@ -178,7 +178,7 @@ public class TerrainLoader
 			} else {
 				mat =new Material( shader );
 			}
-			mat.mainTexture = (Texture)mTerrainAtlas[i].texture;
+			mat.mainTexture = mTerrainAtlas[i].texture;
 			mat.mainTextureOffset = new Vector2( 0, 0 );
 			mat.mainTextureScale = new Vector2( 1, 1 );
 			mMeshMaterial[i] = mat;
@@ -191,7 +191,7 @@ public class TerrainLoader
 			string png_file_name = dir_name + "/" + StringUtil.GetBaseFileName( (string)node["filter"] );
 			Texture2D tex = ResourceManager.Load( png_file_name ) as Texture2D;
 			D.Assert( tex != null, "Cannot Load Filter Png From Resource:" + png_file_name );
-			mFilterMaterial.mainTexture = (Texture)tex;
+			mFilterMaterial.mainTexture = tex;
 			mFilterMaterial.mainTextureOffset = new Vector2( 0, 0 );
 			mFilterMaterial.mainTextureScale = new Vector2( 1, 1 );
 		}
@@ -257,7 +257,7 @@ public class TerrainLoader
 			} else {
 				mat =new Material( shader );
 			}
-			mat.mainTexture = (Texture)mTerrainAtlas[i].texture;
+			mat.mainTexture = mTerrainAtlas[i].texture;
 			mat.mainTextureOffset = new Vector2( 0, 0 );
 			mat.mainTextureScale = new Vector2( 1, 1 );
 			mMeshMaterial[i] = mat;
@@ -275,7 +275,7 @@ public class TerrainLoader
 			}
 			tex = (Texture2D)exec.Current;
 			D.Assert( tex != null, "Cannot Load Filter Png From Resource:" + png_file_name );
-			mFilterMaterial.mainTexture = (Texture)tex;
+			mFilterMaterial.mainTexture = tex;
 			mFilterMaterial.mainTextureOffset = new Vector2( 0, 0 );
 			mFilterMaterial.mainTextureScale = new Vector2( 1, 1 );
 		}
@@ -335,7 +335,7 @@ public class TerrainLoader
 				} else {
 					mat =new Material( shader );
 				}
-				mat.mainTexture = (Texture)mTerrainAtlas[i].texture;
+				mat.mainTexture = mTerrainAtlas[i].texture;
 				mat.mainTextureOffset = new Vector2( 0, 0 );
 				mat.mainTextureScale = new Vector2( 1, 1 );
 				mMeshMaterial[i] = mat;
@@ -359,7 +359,7 @@ public class TerrainLoader
 						}
 						max_wait_time -= 1f;
 					}
-					if( image_data.isDone ) mFilterMaterial.mainTexture = (Texture)image_data.texture;
+					if( image_data.isDone ) mFilterMaterial.mainTexture = image_data.texture;
 					mFilterMaterial.mainTextureOffset = new Vector2( 0, 0 );
 					mFilterMaterial.mainTextureScale = new Vector2( 1, 1 );
 				}

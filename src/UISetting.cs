@@ -24,7 +24,7 @@ public class UISetting : UIHasBack {
     /// help is shown.
     /// </summary>
     public override void CallBack() {
-        if ((int)GetStateId() == (int)State.Wait) {
+        if (GetStateId() == (int)State.Wait) {
             SetExec((int)State.Close, ExecClose());
         }
     }
@@ -40,7 +40,7 @@ public class UISetting : UIHasBack {
         }
 
         if (type == LWFObjectWrap.ButtonCallbackType.RELEASE_PLAYEND) {
-            if ((int)GetStateId() == (int)State.Wait) {
+            if (GetStateId() == (int)State.Wait) {
                 switch (instanceName) {
                 case "ins_btn_close": SetExec((int)State.Close, ExecClose()); break;
                 case "ins_btn_help": SetExec((int)State.Help, ExecHelp()); break;
