@@ -63,7 +63,7 @@ public class GameMain : ModeBase
 
 		if( UIWindow5.isRetry )
 		{
-			FadeManager.SetFadeOut( 0.1f );
+			FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 			while( FadeManager.IsExec() )
 			{
 				yield return null;
@@ -76,7 +76,7 @@ public class GameMain : ModeBase
 		}
 		else
 		{
-			FadeManager.SetFadeOut( 0.1f );
+			FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 			while( FadeManager.IsExec() )
 			{
 				yield return null;
@@ -150,7 +150,7 @@ public class GameMain : ModeBase
 				yield return null;
 			}
 
-			FadeManager.SetFadeOut( 0.1f );
+			FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 			while( FadeManager.IsExec() )
 			{
 				yield return null;
@@ -385,7 +385,7 @@ public class GameMain : ModeBase
 
 		solvedString += "\n\n";
 		ResourceManager.WriteAllText( "solvedstage_"+(PrefsMan.nowStageId+1)+"_"+PrefsMan.solvedStaminaRate+".txt", solvedString );
-		FadeManager.SetFadeOut( 0.1f );
+		FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 		while( FadeManager.IsExec() )
 		{
 			yield return null;
@@ -641,7 +641,7 @@ public class GameMain : ModeBase
 			UIResult.nextStartStageId = -1;
 			if( UIResult.sButtonGoto == UIResult.ButtonGoto.Retry )
 			{
-				FadeManager.SetFadeOut( 0.1f );
+				FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 				while( FadeManager.IsExec() )
 				{
 					yield return null;
@@ -666,7 +666,7 @@ public class GameMain : ModeBase
 			UIMain2.isMask = false;
 			ServerManager.Instance.GamesClear();
 			SoundMan.StopBGM();
-			FadeManager.SetFadeOut( 0.1f );
+			FadeManager.SetFadeOut( Const.cFADE_DEFAULT_SEC );
 			while( FadeManager.IsExec() )
 			{
 				yield return null;
@@ -796,7 +796,7 @@ public class GameMain : ModeBase
 			mField.CreateImmidiate();
 
 			yield return null;
-			FadeManager.SetFadeIn(0.1f);
+			FadeManager.SetFadeIn(Const.cFADE_DEFAULT_SEC);
 			yield return null;
 			
 			if( PrefsMan.isSolverMode )
