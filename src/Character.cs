@@ -320,7 +320,7 @@ public class Character : HasFiber
 		float rotate_max = DataMan.GetF(EId.DeadRollRotateMax);
 
 		// Layer 5 draws the piece with the GUI camera while it moves in GUI space.
-		Const.SetObjectLayer(gameObject, 5);
+		Const.SetObjectLayer(gameObject, Const.cGUILayer);
 
 		MathUtil.RateChanger rate = new MathUtil.RateChanger(0, 1, DataMan.GetF(EId.DeadRollSec));
 
@@ -422,7 +422,7 @@ public class Character : HasFiber
 
 		// Layer 10 shows the piece in GUI space for the jump; layer 0 and the world cell position
 		// are restored afterwards.
-		Const.SetObjectLayer(gameObject, 10);
+		Const.SetObjectLayer(gameObject, Const.cGUITopLayer);
 
 		Vector3 world_pos = ConvCenterPosFromId(mTerrain, ix, iy);
 		Vector3 screen_pos = Const.mainCamera.WorldToScreenPoint(world_pos);
@@ -446,7 +446,7 @@ public class Character : HasFiber
 			yield return null;
 		}
 
-		Const.SetObjectLayer(gameObject, 0);
+		Const.SetObjectLayer(gameObject, Const.cDefaultLayer);
 
 		transform.localPosition = world_pos;
 
@@ -462,7 +462,7 @@ public class Character : HasFiber
 	{
 		SetAnim(Anim.Battle);
 
-		Const.SetObjectLayer(gameObject, 10);
+		Const.SetObjectLayer(gameObject, Const.cGUITopLayer);
 
 		Vector3 world_pos = ConvCenterPosFromId(mTerrain, ix, iy);
 		Vector3 screen_pos = Const.mainCamera.WorldToScreenPoint(world_pos);
@@ -488,7 +488,7 @@ public class Character : HasFiber
 			yield return null;
 		}
 		
-		Const.SetObjectLayer(gameObject, 0);
+		Const.SetObjectLayer(gameObject, Const.cDefaultLayer);
 
 		SoundMan.Play(SndId.SE_toujou_robot, false, 0.0f, 0.031f, false, true);
 

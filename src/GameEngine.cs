@@ -2055,7 +2055,7 @@ public class GameEngine
 				
 				MathUtil.RateChanger rate = new MathUtil.RateChanger(0, 1, 2);
 				
-				Const.SetObjectLayer(actor.viewObject.gameObject, 10);
+				Const.SetObjectLayer(actor.viewObject.gameObject, Const.cGUITopLayer);
 				GameObject view_object = actor.viewObject.gameObject;
 				view_object.transform.position = start;
 				actor.viewObject = null;
@@ -2980,7 +2980,7 @@ public class GameEngine
 			int now_exp = live_num * liveExp + stamina * staminaExp;
 			int now_star = Params.stage[stageId].GetStarNum(now_exp);
 			
-			UIPartsGold.SetVisible(true, false, 9);
+			UIPartsGold.SetVisible(true, false, Const.cGUIUpperLayer);
 			UIPartsGold.SetForceGoldNum(PrefsMan.gold);
 			UIMain2.SetIsAutoNum(false);
 			UIResult.Create(now_star, itemObj);
@@ -2995,7 +2995,7 @@ public class GameEngine
 			}
 			
 			UIResult.Close();
-			UIPartsGold.SetVisible(false, false, 9);
+			UIPartsGold.SetVisible(false, false, Const.cGUIUpperLayer);
 			
 			while(UIResult.IsExec())
 			{

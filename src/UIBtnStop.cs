@@ -73,7 +73,7 @@ public class UIBtnStop : HasFiber
 	{
 		LWFCallbackObjData init = LwfInitCallback;
 		mLwf = LWFObjectWrap.AddGUI("UI/btn_stop/btn_stop", "", "UI/Font/", 0f, 1f, 0, null, null,null,init);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 		mLwf.transform.position = new Vector3(1000000f,1000000f,1000000f);
 	}
 

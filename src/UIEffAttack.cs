@@ -29,7 +29,7 @@ public class UIEffAttack : HasFiber
         // value.
         pos.x += -320;
         pos.y += 568;
-        mLwf.SetLayerId(0);
+        mLwf.SetLayerId(Const.cDefaultLayer);
         mLwf.transform.position = pos;
         SetExec(0, Exec());
     }

@@ -28,7 +28,7 @@ public class UIEffDamage : HasFiber
         // The same offset as the hit effect, so both effects line up at the same spot.
         pos.x += -320;
         pos.y += 568;
-        mLwf.SetLayerId(0);
+        mLwf.SetLayerId(Const.cDefaultLayer);
         mLwf.transform.position = pos;
         SetExec(0, Exec());
     }

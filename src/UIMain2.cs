@@ -635,7 +635,7 @@ public class UIMain2 : HasFiber
 		);
 		
 		// Layer 10 is above the gold overlay's default layer 9.
-		mLwf.SetLayerId( 10 );
+		mLwf.SetLayerId( Const.cGUITopLayer );
 	}
 
 	void Set_( GameEngine.Field field )

@@ -38,7 +38,7 @@ public class UIResult : UIHasBack {
         // same entry, so the two must stay paired.
         LWFObjectWrap.PushButtonSleepAllLWF();
         mLwf = LWFObjectWrap.AddGUI(path, string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback, true);
-        mLwf.SetLayerId(9);
+        mLwf.SetLayerId(Const.cGUIUpperLayer);
     }
 
     void ButtonCallback(string instanceName, LWFObjectWrap.ButtonCallbackType type) {

@@ -19,7 +19,7 @@ public class UITelop : HasFiber
 						0, 1.0f, 0,
 						null,null,null,
 						LwfInitCallback);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	//-----------------------------------------------

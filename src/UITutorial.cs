@@ -27,7 +27,7 @@ public class UITutorial : UIHasBack
 						0, 1.0f, 0,
 						null,null,null,
 						LwfInitCallback);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	//-----------------------------------------------
