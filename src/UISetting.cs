@@ -16,7 +16,7 @@ public class UISetting : UIHasBack {
 
     void SetupLwf(string path) {
         mLwf = LWFObjectWrap.AddGUI(path, string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback, true);
-        mLwf.SetLayerId(9);
+        mLwf.SetLayerId(Const.cGUIUpperLayer);
     }
 
     /// <summary>

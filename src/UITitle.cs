@@ -23,7 +23,7 @@ public class UITitle : HasFiber
 						0, 1.0f, 0,
 						null,null,null,
 						null);
-		mLwf.SetLayerId(10);
+		mLwf.SetLayerId(Const.cGUITopLayer);
 		mLwf.SetVisibleMovie("ins_skip", false);
 	}
 	

@@ -30,7 +30,7 @@ public class UIWebFullScreen : UIHasBack
 						null,null,null,
 						LwfInitCallback);
 		// Layer 10 draws above the layer-9 dialogs and layer-5 window.
-		mLwf.SetLayerId(10);
+		mLwf.SetLayerId(Const.cGUITopLayer);
 	}
 
 	//-----------------------------------------------

@@ -91,7 +91,7 @@ public class UIWindowDialog : UIHasBack
 		LWFObjectWrap.PushButtonSleepAllLWF ();
 	}
 
-	private void Set (string lwf_path, string message, int layer_id = 9)
+	private void Set (string lwf_path, string message, int layer_id = Const.cGUIUpperLayer)
 	{
 		//menu-mode setting
 		SetupLwf (lwf_path, layer_id);
@@ -167,7 +167,7 @@ public class UIWindowDialog : UIHasBack
 		}
 	}
 
-	public static void Create (string lwf_path, string message, int layer_id = 9)
+	public static void Create (string lwf_path, string message, int layer_id = Const.cGUIUpperLayer)
 	{
 		if (sGameObject == null)
 		{
@@ -176,7 +176,7 @@ public class UIWindowDialog : UIHasBack
 		}
 	}
 
-	public static GameObject CreateLocal (string lwf_path, string message, int layer_id = 9)
+	public static GameObject CreateLocal (string lwf_path, string message, int layer_id = Const.cGUIUpperLayer)
 	{
 		var obj = new GameObject("UIWindowDialog");
 		obj.AddComponent<UIWindowDialog>().Set (lwf_path, message, layer_id);
@@ -188,7 +188,7 @@ public class UIWindowDialog : UIHasBack
 		Create ("UI/window_1_1/window_1_1", message);
 	}
 
-	public static GameObject CreateWinLocal (string message, int layer_id = 9)
+	public static GameObject CreateWinLocal (string message, int layer_id = Const.cGUIUpperLayer)
 	{
 		return CreateLocal ("UI/window_1_1/window_1_1", message, layer_id);
 	}
@@ -205,7 +205,7 @@ public class UIWindowDialog : UIHasBack
 	/// Polls its own object rather than IsExec, so it ends when this particular dialog is
 	/// destroyed; a destroyed GameObject compares equal to null.
 	/// </summary>
-	public static System.Collections.IEnumerator ExecWinLocal (string message, int layer_id = 9)
+	public static System.Collections.IEnumerator ExecWinLocal (string message, int layer_id = Const.cGUIUpperLayer)
 	{
 		var obj = CreateWinLocal (message, layer_id);
 		while (obj != null) {
