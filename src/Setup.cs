@@ -101,8 +101,8 @@ public class Setup : ModeBase {
 		// These two frames let the new UI parts initialise before they are hidden.
 		yield return null;
 		yield return null;
-		UIPartsGold.SetVisible(false, false, 9); // スプラッシュ消去直後にチラ見えするのを防ぐ
-		UIPartsLife.SetVisible(false, 9);
+		UIPartsGold.SetVisible(false, false, Const.cGUIUpperLayer); // スプラッシュ消去直後にチラ見えするのを防ぐ
+		UIPartsLife.SetVisible(false, Const.cGUIUpperLayer);
 
 		Const.DeleteSplash();
 
