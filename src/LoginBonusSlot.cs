@@ -83,7 +83,7 @@ public class LoginBonusSlot : HasFiber
 		mSlot = obj.AddComponent<LoginSlot>();
 		mSlot.Set(is_special);
 
-		Const.SetObjectLayer(mSlot.gameObject, 9);
+		Const.SetObjectLayer(mSlot.gameObject, Const.cGUIUpperLayer);
 
 		mSlot.SetAlphaRate(0f);
 
@@ -188,7 +188,7 @@ public class LoginBonusSlot : HasFiber
 		{
 			sGameObject = new GameObject("LoginBonusSlot");
 			// Placed relative to the GUI camera, with a large z offset.
-			sGameObject.transform.position = Const.guiCameraObject.transform.position + new Vector3(0, 0, 997699);
+			sGameObject.transform.position = Const.guiCameraObject.transform.position + new Vector3(0, 0, Const.cSLOT_BASE_OFFSET_Z);
 			sGameObject.AddComponent< LoginBonusSlot >().Set(is_special);
 		}
 	}

@@ -237,7 +237,7 @@ public class SelectStage : ModeBase {
 		mUser.ForeFront();
 		mClearFriend.ForeFront();
 		//フェードインを開始
-		FadeManager.SetFadeIn(0.1f);
+		FadeManager.SetFadeIn(Const.cFADE_DEFAULT_SEC);
 		while(FadeManager.IsExec()){
 			yield return null;
 		}
@@ -345,7 +345,7 @@ public class SelectStage : ModeBase {
 		//広告表示開始
 		AdManager.Instance.ShowBannerSequential();
 		//フェードを解除
-		FadeManager.SetFadeIn(0.1f);
+		FadeManager.SetFadeIn(Const.cFADE_DEFAULT_SEC);
 		while(FadeManager.IsExec()){
 			yield return null;
 		}
@@ -455,7 +455,7 @@ public class SelectStage : ModeBase {
 				Vector3 prev_pos = cone.GetLocalPosition(camera, touch_history.GetTop(1), ground);
 				lerp_dir = prev_pos - now_pos;
 				for( int i = 2 ; i < touch_history.Count ; i++ ){
-					if( lerp_dir.magnitude < 0.0001f ){
+					if( lerp_dir.magnitude < MathUtil.cEPS ){
 						prev_pos = cone.GetLocalPosition(camera, touch_history.GetTop(i), ground);
 						lerp_dir = prev_pos - now_pos;
 					}else{
@@ -467,7 +467,7 @@ public class SelectStage : ModeBase {
 				// The per-frame distance becomes speed per second. For example, 5 units over 0.016
 				// s gives 312.5. A near-zero frame time stops the motion instead of dividing by
 				// it.
-				if( TimeMan.deltaGameTime > 0.0001f ){
+				if( TimeMan.deltaGameTime > MathUtil.cEPS ){
 					speed = Mathf.Min(speed / TimeMan.deltaGameTime, max_speed);
 					move_lerp = lerp_dir.normalized * speed;
 				}else{
@@ -651,7 +651,7 @@ public class SelectStage : ModeBase {
 		//UIの作成・・おそらく必要
 		UIWorld.Create();
 		yield return null;
-		UIPartsLife.SetVisible(true, 5);
+		UIPartsLife.SetVisible(true, Const.cGUILayer);
 		//カメラ位置を強制的に画面中央へ移動させます。
 		Vector3 pos = Const.mainCameraObject.transform.position;
 		pos.y = 0.0f;
@@ -756,7 +756,7 @@ public class SelectStage : ModeBase {
 				yield return null;
 			}
 			//フェードアウトを開始
-			FadeManager.SetFadeOut(0.1f, true);
+			FadeManager.SetFadeOut(Const.cFADE_DEFAULT_SEC, true);
 			while(FadeManager.IsExec()){
 				yield return null;
 			}
@@ -772,7 +772,7 @@ public class SelectStage : ModeBase {
 				mClearFriend.ForeFront();
 			}
 			//フェードインを開始
-			FadeManager.SetFadeIn(0.1f);
+			FadeManager.SetFadeIn(Const.cFADE_DEFAULT_SEC);
 			while(FadeManager.IsExec()){
 				yield return null;
 			}
@@ -789,7 +789,7 @@ public class SelectStage : ModeBase {
 				mClearFriend.ForeFront();
 			}
 			//フェードインを開始
-			FadeManager.SetFadeIn(0.1f);
+			FadeManager.SetFadeIn(Const.cFADE_DEFAULT_SEC);
 			while(FadeManager.IsExec()){
 				yield return null;
 			}
@@ -883,12 +883,12 @@ public class SelectStage : ModeBase {
 			yield return null;
 		}
 		SoundMan.StopBGM();
-		FadeManager.SetFadeOut(0.1f, false);
+		FadeManager.SetFadeOut(Const.cFADE_DEFAULT_SEC, false);
 		while(FadeManager.IsExec()){
 			yield return null;
 		}
 		UIWorld.DestroyAll();
-		UIPartsLife.SetVisible(false, 9);
+		UIPartsLife.SetVisible(false, Const.cGUIUpperLayer);
 		//ゲーム画面へ遷移する
 		PrefsMan.nowStageId = mStartStage.roundId - 1;
 		//サーバーのゲームスタートチェック
@@ -897,7 +897,7 @@ public class SelectStage : ModeBase {
 		yield return null;
 	}
 	private IEnumerator ExecWin(){
-		IEnumerator exec = UIWindowDialog.ExecWinLocal("hoge", 9);
+		IEnumerator exec = UIWindowDialog.ExecWinLocal("hoge", Const.cGUIUpperLayer);
 		while(exec.MoveNext()){
 			yield return null;
 		}

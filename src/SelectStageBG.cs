@@ -90,7 +90,7 @@ public class SelectStageBG : HasFiber {
 		// in unscaled local space.
 		mSize.min *= scale;
 		mSize.max *= scale;
-		this.transform.position = new Vector3(0f, 0f, 999799f);
+		this.transform.position = new Vector3(0f, 0f, Const.cSelectStageBGOffsetZ);
 		SetExec((int)State.View, ExecView());
 	}
 

@@ -117,7 +117,7 @@ public class UIBtnBarrier : HasFiber {
 		}
 		// The end barrier uses a different LWF asset. LwfInitCallback runs once that LWF is ready.
 		mLwf = LWFObjectWrap.Add(lwf_path, string.Empty, string.Empty, 0.0f, 1.0f, 0, null, null, null, null, null, null, null, LwfInitCallback, false);
-		mLwf.SetLayerId(0); // 表層に持って来る
+		mLwf.SetLayerId(Const.cDefaultLayer); // 表層に持って来る
 		Vector3 pos = new Vector3(node["x"].AsFloat * local_scale.x, node["y"].AsFloat * local_scale.y, 0.0f);
 		// The raw position is the unscaled map point. It is kept for the visibility test and the
 		// player icon.

@@ -41,7 +41,7 @@ public class UIBtnEnding : HasFiber {
 	private void Set(JSONNode node, Vector3 local_scale, OnCallButtonOn button_callback) {
 		mButtonCallback = button_callback;
 		mLwf = LWFObjectWrap.Add("UI/btn_ending/btn_ending", string.Empty, string.Empty, 0.0f, 1.0f, 0, null, null, null, null, null, null, null, LwfInitCallback, false);
-		mLwf.SetLayerId(0); // 表層に持って来る
+		mLwf.SetLayerId(Const.cDefaultLayer); // 表層に持って来る
 		Vector3 pos = new Vector3(node["x"].AsFloat * local_scale.x, node["y"].AsFloat * local_scale.y, 0.0f);
 		mRawPosition = pos;
 		// Unlike the barrier button, this one also moves its own transform to the raw map

@@ -347,7 +347,7 @@ public class UIBtnFriend : HasFiber
 
 		LWFCallbackObjData init = LwfInitCallback;
 		mLwf = LWFObjectWrap.Add("UI/btn_friend_pic/btn_friend_pic", "", "", 0f, 1f, 0, null, null,null,null,null,null,null,init);
-		mLwf.SetLayerId(0);
+		mLwf.SetLayerId(Const.cDefaultLayer);
 
 		float setX	= node["x"].AsFloat;
 		float setY	= node["y"].AsFloat;

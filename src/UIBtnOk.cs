@@ -52,7 +52,7 @@ public class UIBtnOk : HasFiber
 		mMousePos	= mouse_pos;
 		LWFCallbackObjData init = LwfInitCallback;
 		mLwf = LWFObjectWrap.AddGUI("UI/btn_ok/btn_ok", "", "UI/Font/", 0f, 1f, 0, null, null,null,init);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 		// Kept far off-screen until the init callback moves the movie near the tap position.
 		mLwf.transform.position = new Vector3(1000000f,1000000f,1000000f);
 	}

@@ -163,7 +163,7 @@ public class UIBtnStage : HasFiber
 				D.Assert(false, "Stage:"+mStage.roundId+" is star ("+mStage.stageStar+") invalid.");
 				break;		
 		}
-		mLwf.SetLayerId(0);
+		mLwf.SetLayerId(Const.cDefaultLayer);
 
 		Vector3 position;
 		position = new Vector3(node["x"].AsFloat * local_scale.x,node["y"].AsFloat * local_scale.y,0.0f);

@@ -91,7 +91,7 @@ public class UIBtnUserPic : HasFiber
     private void Set(Vector3 position, Vector3 local_scale)
     {
         mLwf = LWFObjectWrap.Add("UI/btn_user_pic/btn_user_pic", string.Empty, string.Empty, 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
-        mLwf.SetLayerId(0);
+        mLwf.SetLayerId(Const.cDefaultLayer);
         mStartPosition = position;
         mLwf.transform.position = position;
         mLwf.transform.localScale = UIBtnStage.sObjScale;

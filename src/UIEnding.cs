@@ -24,7 +24,7 @@ public class UIEnding : HasFiber
             mLwf.AddButton("ins_btn_skip", "ins_btn_skip_rect", ButtonCallback);
 
             SetExec(0, ExecMoveAndDestroy());
-            mLwf.SetLayerId(9);
+            mLwf.SetLayerId(Const.cGUIUpperLayer);
         }
     }
 
@@ -62,7 +62,7 @@ public class UIEnding : HasFiber
     {
         // A skip and a natural end both fade out over 0.1 seconds before destroying, so the screen
         // is dark when the ending disappears.
-        FadeManager.SetFadeOut(0.1f, false);
+        FadeManager.SetFadeOut(Const.cFADE_DEFAULT_SEC, false);
         while (FadeManager.IsExec()) { yield return null; }
         DestroyAll();
     }
@@ -71,7 +71,7 @@ public class UIEnding : HasFiber
     {
         IEnumerator wait = UIUtil.WaitPlaying(mLwf, "center_middle", -1);
         while (wait.MoveNext()) yield return null;
-        FadeManager.SetFadeOut(0.1f, false);
+        FadeManager.SetFadeOut(Const.cFADE_DEFAULT_SEC, false);
         while (FadeManager.IsExec()) { yield return null; }
         DestroyAll();
     }
@@ -82,7 +82,7 @@ public class UIEnding : HasFiber
         mLwf = LWFObjectWrap.AddGUI(path_dir, String.Empty, "UI/Font/", 0.0f, 1.0f, renderQueueOffset: 0, initCallback: LwfInitCallback);
         // Layer 9 is set both here and after loading, so the ending draws above the other UI from
         // the start.
-        mLwf.SetLayerId(9);
+        mLwf.SetLayerId(Const.cGUIUpperLayer);
     }
 
     

@@ -32,7 +32,7 @@ public class UIPartsGold : HasFiber
 		                             LwfInitCallback
 		);
 		
-		mLwf.SetLayerId( 9 );
+		mLwf.SetLayerId( Const.cGUIUpperLayer );
 	}
 
 	void OnDestroy()
@@ -71,7 +71,7 @@ public class UIPartsGold : HasFiber
 		}
 	}
 
-	public static void SetLayer( int layer_id = 9 )
+	public static void SetLayer( int layer_id = Const.cGUIUpperLayer )
 	{
 		if ( Instance != null && Instance.mLwf != null )
 		{

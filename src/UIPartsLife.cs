@@ -23,7 +23,7 @@ public class UIPartsLife : HasFiber {
 
     void Awake() {
         mLwf = LWFObjectWrap.AddGUI("UI/parts_life/parts_life", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback);
-        mLwf.SetLayerId(9);
+        mLwf.SetLayerId(Const.cGUIUpperLayer);
     }
 
     void OnDestroy() {
@@ -49,7 +49,7 @@ public class UIPartsLife : HasFiber {
     //--------------------------------
     //描画のＺ座標の操作
     protected static int sLayerId = 9; 
-    public static void SetLayer(int layer_id = 9) {
+    public static void SetLayer(int layer_id = Const.cGUIUpperLayer) {
         if (Instance != null && Instance.mLwf != null) {
             // The layer is only recorded once an instance with a loaded LWF exists, so GetNowLayer
             // keeps the old value when this call is ignored.
@@ -67,7 +67,7 @@ public class UIPartsLife : HasFiber {
         }
     }
     // 表示非表示の制御
-    public static void SetVisible(bool on, int layer_id = 9) {
+    public static void SetVisible(bool on, int layer_id = Const.cGUIUpperLayer) {
         if (Instance != null) {
             switch ((State)Instance.GetStateId()) {
             // Requests that match the current direction are ignored, so calling SetVisible every

@@ -29,7 +29,7 @@ public class UIShop : UIHasBack
 						0, 1.0f, 0,
 						null,null,null,
 						LwfInitCallback);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 
 	//-----------------------------------------------

@@ -23,7 +23,7 @@ public class UIWindow1 : HasFiber
 						0, 1.0f, 0,
 						null,null,null,
 						LwfInitCallback);
-		mLwf.SetLayerId(5);
+		mLwf.SetLayerId(Const.cGUILayer);
 	}
 	
 	//-----------------------------------------------

@@ -35,7 +35,7 @@ public class UIWindow10 : UIHasBack
 						0, 1.0f, 0,
 						null,null,null,
 						LwfInitCallback);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	//-----------------------------------------------

@@ -34,7 +34,7 @@ public class UIWindow113 : HasFiber
 	void Start () 
 	{
 		this.mLwf = LWFObjectWrap.AddGUI("UI/window_11_3/window_11_3", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, new Action<int>(this.LwfInitCallback), false);
-		this.mLwf.SetLayerId(9);
+		this.mLwf.SetLayerId(Const.cGUIUpperLayer);
 
 		SetExec((int)State.Start, ExecStart());
 	}

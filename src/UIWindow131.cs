@@ -24,7 +24,7 @@ public class UIWindow131 : UIHasBack
 	protected void SetupLwf(string path)
 	{
 		this.mLwf = LWFObjectWrap.AddGUI(path, string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, new Action<int>(this.LwfInitCallback), true);
-		this.mLwf.SetLayerId(9);
+		this.mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	enum State 

@@ -98,7 +98,7 @@ public class UIWindow2 : HasFiber
 	protected void SetupLwf(string path)
 	{
 		this.mLwf = LWFObjectWrap.AddGUI(path, string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, new Action<int>(this.LwfInitCallback), false);
-		this.mLwf.SetLayerId(9);
+		this.mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	void ButtonCallback(string instanceName, LWFObjectWrap.ButtonCallbackType type)

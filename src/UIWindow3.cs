@@ -109,7 +109,7 @@ public class UIWindow3 : UIHasBack
     
 	IEnumerator ExecClose()
 	{
-		UIPartsGold.SetVisible(false, true, 10);
+		UIPartsGold.SetVisible(false, true, Const.cGUITopLayer);
 		mLwf.GotoAndPlayMovie("center_bottom", "close", false);
 		LWF.Movie m = mLwf.SearchMovieInstance("center_bottom");
 		// The wait of one frame lets the close movie start, so that m.playing is already true when
@@ -126,7 +126,7 @@ public class UIWindow3 : UIHasBack
 	void SetupLwf(string path)
 	{
 		mLwf = LWFObjectWrap.AddGUI(path, string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback, false);
-		mLwf.SetLayerId(10);
+		mLwf.SetLayerId(Const.cGUITopLayer);
 	}
 	
 	IEnumerator ExecBuyGold()
@@ -309,7 +309,7 @@ public class UIWindow3 : UIHasBack
 			else
 			{
 				mLwf.SetVisibleMovie("ins_btn_item_use", false, false);
-				UIPartsGold.SetVisible(true, true, 10);
+				UIPartsGold.SetVisible(true, true, Const.cGUITopLayer);
 			}
 		}
 	}

@@ -63,7 +63,7 @@ public class UIWindow4 : HasFiber
 		mAct = act;
 		
 		mLwf = LWFObjectWrap.AddGUI("UI/window_4_1/window_4_1", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback41, true);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 
 	/// <summary>
@@ -77,7 +77,7 @@ public class UIWindow4 : HasFiber
 		mAct = act;
 		
 		mLwf = LWFObjectWrap.AddGUI("UI/window_4_2/window_4_2", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback42, true);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 
 	/// <summary>
@@ -91,7 +91,7 @@ public class UIWindow4 : HasFiber
 		mAct = act;
 		
 		mLwf = LWFObjectWrap.AddGUI("UI/window_4_3/window_4_3", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback43, true);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 
  	void Start()
@@ -370,7 +370,7 @@ public class UIWindow4 : HasFiber
 	IEnumerator ExecStart()
 	{
 		// Layer 9 matches this window's layer. UIWindow3 uses 10.
-		UIPartsGold.SetVisible(true, true, 9);
+		UIPartsGold.SetVisible(true, true, Const.cGUIUpperLayer);
 
 		//-- 開く
 		var wait = UIUtil.WaitPlaying(mLwf, "center_middle");
@@ -390,7 +390,7 @@ public class UIWindow4 : HasFiber
 	
 	IEnumerator ExecClose()
 	{
-		UIPartsGold.SetVisible(false, true, 9);
+		UIPartsGold.SetVisible(false, true, Const.cGUIUpperLayer);
 
 		mLwf.GotoAndPlayMovie("center_middle", "close", false);
 		

@@ -146,8 +146,8 @@ public class UIWindow5 : UIHasBack
 	IEnumerator ExecNoHaveHeart()
 	{
 		// ゴールド、最大ＨＰ
-		UIPartsGold.SetVisible(true, true, 10);
-		UIPartsLife.SetVisible(true, 10);
+		UIPartsGold.SetVisible(true, true, Const.cGUITopLayer);
+		UIPartsLife.SetVisible(true, Const.cGUITopLayer);
 		// ちょっと閉じる
 		mLwf.GotoAndPlayMovie("center_middle", "close", false);
 		yield return null;
@@ -158,8 +158,8 @@ public class UIWindow5 : UIHasBack
 			yield return null;
 		}
 		// どっちも非表示に
-		UIPartsGold.SetVisible(false, true, 9);
-		UIPartsLife.SetVisible(false, 10);
+		UIPartsGold.SetVisible(false, true, Const.cGUIUpperLayer);
+		UIPartsLife.SetVisible(false, Const.cGUITopLayer);
 		
 		// Any hearts left after the heart shop lead to the refill prompt and then a retry. With
 		// none, the dialog rewinds to frame 0 and asks again.
@@ -190,7 +190,7 @@ public class UIWindow5 : UIHasBack
 		isRetry = false;
 
 		mLwf = LWFObjectWrap.AddGUI("UI/window_5/window_5", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback, true);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	void OnDestroy()

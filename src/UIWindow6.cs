@@ -29,7 +29,7 @@ public class UIWindow6 : HasFiber
 		mAct = act;
 		
 		mLwf = LWFObjectWrap.AddGUI("UI/window_6/window_6", string.Empty, "UI/Font/", 0f, 1f, 0, null, null, null, LwfInitCallback, false);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 
  	void Start()

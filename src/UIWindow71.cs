@@ -42,7 +42,7 @@ public class UIWindow71 : UIHasBack
 			, true
 			);
 		// Layer 9 keeps this window above the world map, which uses layer 5.
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	private enum State

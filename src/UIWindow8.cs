@@ -45,7 +45,7 @@ public class UIWindow8 : UIHasBack
 			, new Action<int>(LwfInitCallback)
 			, true
 			);
-		mLwf.SetLayerId(9);
+		mLwf.SetLayerId(Const.cGUIUpperLayer);
 	}
 	
 	private enum State

@@ -41,9 +41,9 @@ public class UIWorld : HasFiber
 			, false
 			);
 		// Layer 5 sits below the popups, which use layers 9 and 10.
-		mLwf.SetLayerId(5);
+		mLwf.SetLayerId(Const.cGUILayer);
 		
-		UIPartsGold.SetVisible (true, true, 9);
+		UIPartsGold.SetVisible (true, true, Const.cGUIUpperLayer);
 	}
 	
 	private static System.Collections.IEnumerator ExecLoadPicture (
@@ -150,7 +150,7 @@ public class UIWorld : HasFiber
 	private void OnDestroy()
 	{
 		LWFObjectWrap.Remove(mLwf);
-		UIPartsGold.SetVisible (false, true, 9);
+		UIPartsGold.SetVisible (false, true, Const.cGUIUpperLayer);
 	}
 
 	/// <summary>
