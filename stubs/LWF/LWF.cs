@@ -236,7 +236,7 @@ namespace LWF
 			{
 				if (!base.ContainsKey(name) && LWFObject.IsLiveTexture(name))
 				{
-					this[name] = new CacheItem<TextureContext>(new TextureContext { material = new Material((Shader)null) });
+					this[name] = new CacheItem<TextureContext>(new TextureContext { material = new Material(null) });
 				}
 				return base.ContainsKey(name);
 			}

@@ -98,7 +98,7 @@ namespace SimpleJSON
 				{
 					case '{':
 					case '[':
-						JSONNode node = c == '{' ? (JSONNode)new JSONClass() : new JSONArray();
+						JSONNode node = c == '{' ? new JSONClass() : new JSONArray();
 						if (stack.Count > 0) { stack.Peek().Add(key, node); }
 						else if (root == null) { root = node; }
 						stack.Push(node);

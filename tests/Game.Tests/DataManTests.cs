@@ -28,7 +28,7 @@ public class DataManTests : EngineTest
 
 		DataMan.Parse("# comment\nShadowOffset, 1, 2.5 ,-3\r\nNoSuchId,1\n\nHintStepNum,3\n");
 		Assert.Equal(new Vector3(1f, 2.5f, -3f), DataMan.GetVec3(EId.ShadowOffset));
-		Assert.Equal(new Vector2(1f, 2.5f), (Vector2)DataMan.GetVec2(EId.ShadowOffset));
+		Assert.Equal(new Vector2(1f, 2.5f), DataMan.GetVec2(EId.ShadowOffset));
 		Assert.Equal(2.5f, DataMan.GetF(EId.ShadowOffset, 1));
 		Assert.Equal(3, DataMan.GetI(EId.HintStepNum));
 		Assert.Equal(0f, DataMan.GetF(EId.HintStepNum, 5));

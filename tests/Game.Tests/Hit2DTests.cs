@@ -28,7 +28,7 @@ public class Hit2DTests
 		Assert.False(a.IsHit((Base)Box(2.1f, 0f, 3f, 1f)));
 		Assert.True(Disc(3f, 1f, 1f).IsHit(a));
 		Assert.False(Disc(3f, 3f, 1f).IsHit(a));
-		Assert.True(a.IsHit((Base)Disc(3f, 1f, 1f)));
+		Assert.True(a.IsHit(Disc(3f, 1f, 1f)));
 		Assert.True(Disc(0f, 0f, 1f).IsHit(Disc(2f, 0f, 1f)));
 
 		RayCast ray = new RayCast();
