@@ -924,7 +924,7 @@ public class GameEngine
 						int uv_id = array[2].AsInt - 1;
 						string png_name = (string)uv_array[uv_id]["pngName"];
 						bool is_placed = false;
-						bool is_candle = false;
+						bool is_marker = false;
 						switch(png_name)
 						{
 						case "field.png":
@@ -982,17 +982,17 @@ public class GameEngine
 						// The not-place markers set bits in notPlace and draw nothing, so the
 						// three kinds can stack on one cell.
 						case "notplace.png":
-							is_candle = true;
+							is_marker = true;
 							notPlace[ConvId(ix, iy)] |= (int)(NotPlaceState.Obj);
 							break;
 						
 						case "notchara.png":
-							is_candle = true;
+							is_marker = true;
 							notPlace[ConvId(ix, iy)] |= (int)(NotPlaceState.Chara);
 							break;
 						
 						case "notenemy.png":
-							is_candle = true;
+							is_marker = true;
 							notPlace[ConvId(ix, iy)] |= (int)(NotPlaceState.Enemy);
 							break;
 						
@@ -1015,7 +1015,7 @@ public class GameEngine
 						}
 						// Sprites are only built for tiles that are neither floor/rail/bush nor
 						// marker tiles, and then only where IsDrawableFieldObject allows.
-						if(!is_placed && !is_candle)
+						if(!is_placed && !is_marker)
 						{
 							if(IsDrawableFieldObject(ix, iy))
 							{

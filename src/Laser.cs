@@ -69,7 +69,7 @@ public class Laser : HasFiber
       int div = 8;
       float angle = 0.0f;
       float len = uv_base.pixel.magnitude * 0.2f;
-      float alto = 0.0f;
+      float inner_len = 0.0f;
       // A strip of div+1 vertex pairs, inner and outer radius, sweeping clockwise by timer_rate x
       // 360 degrees; at rate 0.5 the steps are 22.5 degrees apart.
       Vector3[] poses = new Vector3[(div+1) * 2];
@@ -77,7 +77,7 @@ public class Laser : HasFiber
       
       // Rotates about Y by 0, which has no effect, so the first pair points straight up.
       Quaternion quat = Quaternion.Euler( 0.0f, angle, 0.0f );
-      Vector3 low_pos = new Vector3(0.0f, alto, 0.0f);
+      Vector3 low_pos = new Vector3(0.0f, inner_len, 0.0f);
       Vector3 high_pos = new Vector3(0.0f, len, 0.0f);
       poses[0] = quat * high_pos + offs;
       poses[1] = quat * low_pos + offs;
