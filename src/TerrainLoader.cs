@@ -106,13 +106,13 @@ public class TerrainLoader
 			int uvId = gArry[i]["uvId"].AsInt;
 			if( (string)gArry[i]["name"]=="Character")
 				isCharacter = true;
-			GameObject repike= CreateOneGraphicLayer(gArry[i], mMeshMaterial[uvId],mTerrainAtlas[uvId].uvdata);
+			GameObject layer_obj= CreateOneGraphicLayer(gArry[i], mMeshMaterial[uvId],mTerrainAtlas[uvId].uvdata);
 			int c=0;
 			AABB aabb = new AABB();
 			// Only the first layer loaded feeds mTerrainAABB, so the bounds of every layer come
 			// from its extent, also when layers before it are filtered out.
 			bool is_first = mTerrainAABB.min.x > mTerrainAABB.max.x;
-			foreach(MeshFilter m in repike.GetComponentsInChildren<MeshFilter>())
+			foreach(MeshFilter m in layer_obj.GetComponentsInChildren<MeshFilter>())
 			{
 				Bounds b = m.mesh.bounds;
 				aabb.Add(b.max);
@@ -125,7 +125,7 @@ public class TerrainLoader
 			float	depth=0;
 			// Every mesh bounds is replaced by a box twice the terrain size anchored at its min
 			// corner. Each child also gets a y offset 0.001 larger than the one before it.
-			foreach(MeshFilter m in repike.GetComponentsInChildren<MeshFilter>())
+			foreach(MeshFilter m in layer_obj.GetComponentsInChildren<MeshFilter>())
 			{
 				float depZ=0;
 				if (isCharacter) {
@@ -138,7 +138,7 @@ public class TerrainLoader
 				c++;
 				depth += 0.001f;
 			}
-			mTerrainLayer.SetLayerGameObject( i, repike );
+			mTerrainLayer.SetLayerGameObject( i, layer_obj );
 		}
 	}
 	/// <summary>
